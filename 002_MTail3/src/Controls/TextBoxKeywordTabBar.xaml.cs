@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows;
+using System.Windows.Data;
+using ICSharpCode.AvalonEdit;
+using System.Threading;
+using System.Windows.Shapes;
+using System.Windows.Documents;
+using System.Text.RegularExpressions;
+
+using MTail3.Model;
+using MTail3.Commons;
+using System.Windows.Controls.Primitives;
+
+namespace MTail3.Controls
+{
+    /// <summary>
+    /// キーワードタグバー
+    /// </summary>
+    public class TextBoxKeywordTabBar : TabControl
+    {
+        /// <summary>
+        /// The change callback goes through the TextBox setter, so binding the property also moves
+        /// the event subscriptions.
+        /// </summary>
+        public static readonly DependencyProperty TextBoxProperty = DependencyProperty.Register(
+            "TextBox",
+            typeof(TextEditor),
+            typeof(TextBoxKeywordTabBar),
+            new UIPropertyMetadata(null, (d, e) => (d as TextBoxKeywordTabBar).TextBox = e.NewValue as TextEditor));
+
+        /// <summary>
+        /// 更新起動用タイマー
+        /// </summary>
+        private Timer highlightPatternUpdateTimer = null;
+
+        /// <summary>
+        /// タブ変更によるスクロールの抑止フラグ
+        /// </summary>
+        private bool disableScrollByTabChange = false;
+
+        public TextBoxKeywordTabBar()
+        {
+            this.Padding = new Thickness(0);
+            this.BorderThickness = new Thickness(0);
+
+            // テンプレートの設定
+            var ftex1 = new FrameworkElementFactory(typeof(TextBlock));
+            ftex1.SetBinding(TextBlock.TextProperty, new Binding() { Path = new PropertyPath("Name") });
+            var dt1 = new DataTemplate();
+            dt1.VisualTree = ftex1;
+            this.ItemTemplate = dt1;
+
+            // テンプレートの設定
+            var ftex = new FrameworkElementFactory(typeof(TextBlock));
+            // Content has zero height, so only the tab header strip takes up space.
+            ftex.SetValue(TextBlock.HeightProperty, 0d);
+            ftex.SetValue(TextBlock.MarginProperty, new Thickness(0));
+            var dt = new DataTemplate();
+            dt.VisualTree = ftex;
+            this.ContentTemplate = dt;
+
+            // トップ項目を追加しておく
+            this.Items.Add(new TextBoxKeywordTabBarItem() { Name = "top" });
+            this.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// 適用されたとき
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            var headerPanel = this.Template.FindName("HeaderPanel", this) as FrameworkElement;
+            if (headerPanel != null)
+            {
+                headerPanel.Margin = new Thickness(2, 2, 2, -3);
+            }
+        }
+        /// <summary>
+        /// 登録先になるテキストボックスを設定
+        /// </summary>
+        public TextEditor TextBox
+        {
+            set
+            {
+                // 既に登録されているものは登録を削除させる
+                if (TextBox != null)
+                {
+                    TextBox.TextChanged -= TextBox_TextChanged;
+                    TextBox.TextArea.Caret.PositionChanged -= TextBox_SelectionChanged;
+                }
+
+                // 値を保存
+                this.SetValue(TextBoxProperty, value);
+
+                // プロパティ変更を登録する(同期)
+                if (TextBox != null)
+                {
+                    TextBox.TextChanged += TextBox_TextChanged;
+                    TextBox.TextArea.Caret.PositionChanged += TextBox_SelectionChanged;
+                }
+            }
+            get
+            {
+                return (TextEditor)GetValue(TextBoxProperty);
+            }
+        }
+
+        /// <summary>
+        /// テキストボックスのテキストを変更したときに走査とハイライトを行うように
+        /// </summary>
+        private void TextBox_TextChanged(object sender, EventArgs e)
+        {
+            var tb = sender as TextEditor;
+
+            // テキストボックスが存在しない場合は処理しない
+            if (tb == null) return;
+
+            // 既にタイマーが動いていたらタイマーをクリアする
+            if (highlightPatternUpdateTimer != null) highlightPatternUpdateTimer.Dispose();
+
+            // 重すぎるので遅延処理を行う
+            var before = string.Join("\n", this.Items.Cast<TextBoxKeywordTabBarItem>().Select(x => x.ToString()));
+            var text = TextBox.Text;
+            highlightPatternUpdateTimer = new Timer(c =>
+            {
+                try
+                {
+                    // 新しい項目
+                    var newItems = new List<TextBoxKeywordTabBarItem>();
+                    newItems.Add(new TextBoxKeywordTabBarItem() { Name = "top" });
+
+                    // マッチングを行って列挙
+                    foreach (Match m in Regex.Matches(text, @"^/{10}\/*\r\n#*(?<name>[^\r^\n]*)\r\n", RegexOptions.Multiline))
+                    {
+                        newItems.Add(new TextBoxKeywordTabBarItem() { Name = m.Groups["name"].Value, CharIndex = m.Index });
+                    }
+
+                    // メインスレッドでの処理
+                    var after = string.Join("\n", newItems.Select(x => x.ToString()));
+                    // Comparing name/index strings skips UI updates when neither the sections nor
+                    // their positions changed.
+                    if (before != after)
+                    {
+                        Application.Current.Dispatcher.Invoke((Action)(() =>
+                        {
+                            // タブ変更によるスクロールを抑止する
+                            this.disableScrollByTabChange = true;
+                            try
+                            {
+                                // アイテムの増減を行う
+                                while (this.Items.Count > newItems.Count()) this.Items.RemoveAt(this.Items.Count - 1);
+                                while (this.Items.Count < newItems.Count()) this.Items.Add(null);
+                                // Items are replaced in place, adding or removing only at the end.
+                                for (int i = 0; i < this.Items.Count; i++) this.Items[i] = newItems[i];
+
+                                // 選択を行う
+                                TextBox.SelectionStart = TextBox.SelectionStart;
+                            }
+                            catch (Exception) { }
+                            finally { disableScrollByTabChange = false; }
+                        }));
+                    }
+                }
+                catch (Exception) { }
+            }, null, 1000, -1);
+        }
+        /// <summary>
+        /// テキストボックスのカーソル位置を変更したときにタブ選択を切り替えるように
+        /// </summary>
+        private void TextBox_SelectionChanged(object sender, EventArgs e)
+        {
+            // タブ変更によるスクロールを抑止する
+            this.disableScrollByTabChange = true;
+            try
+            {
+                // 適切そうなタブを選択する
+                var target = (this.Items.Cast<TextBoxKeywordTabBarItem>().Where(x => x.CharIndex <= TextBox.SelectionStart)).LastOrDefault();
+                if (target != null) this.SelectedItem = target;
+            }
+            finally
+            {
+                disableScrollByTabChange = false;
+            }
+        }
+
+        /// <summary>
+        /// タブ変更時に
+        /// </summary>
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+
+            // 抑止設定がされている場合はスクロールを抑止する
+            if (disableScrollByTabChange) return;
+
+            // 今選択されているもの
+            var current = this.SelectedItem as TextBoxKeywordTabBarItem;
+            if (current == null) return;
+
+            var textbox = TextBox;
+            if (textbox == null) return;
+
+            // ドキュメントの末端にスクロール
+            TextBox.ScrollToEnd();
+            // Runs at Background priority, after layout has processed the scroll to the end.
+            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                // 既に存在しなくなっている場合はスクロールを行わない
+                if (this.Items.IndexOf(current) < 0) return;
+
+                // スクロールを行う
+                var line = TextBox.Document.GetLineByOffset(current.CharIndex).LineNumber;
+                var top = TextBox.TextArea.TextView.GetVisualTopByDocumentLine(line + 0);
+                TextBox.ScrollToVerticalOffset(top);
+            }), System.Windows.Threading.DispatcherPriority.Background);
+        }
+
+        /// <summary>
+        /// タブ バーのタブ単位のデータ
+        /// </summary>
+        private class TextBoxKeywordTabBarItem
+        {
+            /// <summary>
+            /// テキスト文字インデックス
+            /// </summary>
+            public int CharIndex { get; set; }
+
+            /// <summary>
+            /// タブ名前
+            /// </summary>
+            public string Name { get; set; }
+
+            /// <summary>
+            /// 文字列化（比較用）
+            /// </summary>
+            public override string ToString()
+            {
+                // Name and index together, so a moved section also counts as a change.
+                return Name + "\n" + CharIndex;
+            }
+        }
+    }
+}
