@@ -38,7 +38,7 @@ namespace MDesktop
                 var link = System.Environment.ExpandEnvironmentVariables("%APPDATA%\\Microsoft\\Windows\\Start Menu\\Programs\\MDesktop.lnk");
                 if (System.IO.File.Exists(link))
                     win.ShortcutKey = IniFile.GetString("MDesktop", "ShortcutKey", string.Empty);
-                win.AllScreen = IniFile.GetBool("MDesktop", "AllScreen");
+                win.AllScreen = IniFile.GetBool("MDesktop", "AllScreen", false);
                 // Clearing MainWindow keeps the dialog from becoming the main window, whose
                 // closing could end the application before the settings are saved.
                 Current.MainWindow = null;

@@ -65,7 +65,7 @@ namespace MTail3
                 }
 
                 this.mainViewModel = new MainWindowViewModel();
-                this.mainViewModel.CurrentProfile = IniFile.GetString("Values", "CurrentProfile", string.Empty);
+                this.mainViewModel.CurrentProfile = IniFile.GetString("Values", "CurrentProfile", null);
                 this.mainViewModel.LayoutName = this.mainViewModel.CurrentProfile;
 
                 this.updateWindowTitle();
@@ -201,6 +201,12 @@ namespace MTail3
                 };
 
                 this.mainViewModel.init();
+
+                // 前回のプロファイルのレイアウトを読み込み、終了時に保存する
+                this.Loaded += (c, d) => this.mainViewModel.LoadLayout(_dockingManager);
+                this.Closing += (c, d) => this.mainViewModel.SaveLayout(_dockingManager);
+                this.Activated += (c, d) => this.mainViewModel.Activated();
+                this.Deactivated += (c, d) => this.mainViewModel.Deactivated();
 
                 //表示している場合には時計ウィンドウを復元
                 if (IniFile.GetBool("Values", "ShowClockWindow", false))

@@ -173,7 +173,7 @@ namespace MTail3.Commons
         /// <param name="multiPatternBySlash">複数正規表現形式( ~/ )で判定するか。</param>
         /// <returns>true:指定がない、または形式チェックエラーがない。
         /// false:形式チェックエラー</returns>
-        public static bool RegexPatternCheck(string pattern, bool multiPatternBySlash)
+        public static bool RegexPatternCheck(string pattern, bool multiPatternBySlash = false)
         {
             if (string.IsNullOrEmpty(pattern))
                 return true; // 指定なしはOKとする

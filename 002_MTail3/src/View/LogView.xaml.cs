@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using MTail3;
-using MTail3.Logic;
 using MTail3.Commons;
 using MTail3.ViewModel;
 

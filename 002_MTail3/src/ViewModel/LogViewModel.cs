@@ -17,10 +17,8 @@ using System.Windows.Media;
 using Livet;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.Messaging.Windows;
 
 using MTail3.Commons;
-using MTail3.Models;
 using MTail3.Controls;
 using MTail3.Properties;
 

@@ -1,0 +1,9 @@
+namespace MTail3.ViewModel
+{
+    /// <summary>
+    /// ビューモデルの基底クラス
+    /// </summary>
+    public class ViewModelBase : Livet.ViewModel
+    {
+    }
+}
