@@ -447,7 +447,7 @@ namespace MTail3
                     handled = false;
                     return IntPtr.Zero;
                 }
-                else if (mouseOnControl(sysMenuImage, ptLocal))
+                else if (mouseOnControl(sysMenuImage, ptLocal) || mouseOnControl(newVersionPanel, ptLocal))
                 {
                     // メニュー部分
                     handled = false;

@@ -7,26 +7,12 @@ namespace Livet.Commands
     /// <summary>
     /// A command without a parameter that runs an action; it can always execute.
     /// </summary>
-    public class ViewModelCommand : ICommand
+    public class ViewModelCommand : ListenerCommand<object>
     {
-        private readonly Action execute;
-
         public ViewModelCommand(Action execute)
+            : base(parameter => execute())
         {
             if (execute == null) throw new ArgumentNullException("execute");
-            this.execute = execute;
-        }
-
-        public event EventHandler CanExecuteChanged { add { } remove { } }
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public void Execute(object parameter)
-        {
-            execute();
         }
     }
 
