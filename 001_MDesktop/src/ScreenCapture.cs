@@ -10,9 +10,6 @@ namespace MDesktop
     public class ScreenCapture
     {
         [DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out MTail3.SDK.RECT lpRect);
-
-        [DllImport("user32.dll")]
         private static extern bool PrintWindow(IntPtr hwnd, IntPtr hdcBlt, uint nFlags);
 
         /// <summary>
@@ -22,7 +19,7 @@ namespace MDesktop
         public Image CaptureScreen(IntPtr handle)
         {
             MTail3.SDK.RECT rect;
-            GetWindowRect(handle, out rect);
+            MTail3.SDK.GetWindowRect(handle, out rect);
             var image = new Bitmap(rect.Right - rect.Left, rect.Bottom - rect.Top);
             using (var g = Graphics.FromImage(image))
             {
