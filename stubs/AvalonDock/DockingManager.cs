@@ -8,7 +8,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -23,8 +22,9 @@ namespace Xceed.Wpf.AvalonDock
 {
     /// <summary>
     /// Shows every item of DocumentsSource as a tab. Each item's view comes from the DataTemplate
-    /// found in resources for the item's type; it is created once, kept in one grid, and only
-    /// shown or collapsed (or moved whole into a floating window).
+    /// found in resources for the item's type; it is created the first time its tab is shown or
+    /// floated, kept in one grid, and from then on only shown or collapsed (or moved whole into a
+    /// floating window).
     /// </summary>
     public class DockingManager : Control
     {
@@ -44,9 +44,6 @@ namespace Xceed.Wpf.AvalonDock
         private readonly WrapPanel tabStrip = new WrapPanel();
         private readonly Grid viewGrid = new Grid();
         private readonly DataTemplate defaultHeaderTemplate = CreateDefaultHeaderTemplate();
-
-        // The view host of an item is kept for the item's whole life, even if it is removed and added again.
-        private readonly ConditionalWeakTable<object, Border> hosts = new ConditionalWeakTable<object, Border>();
 
         private List<DocumentEntry> entries = new List<DocumentEntry>();
 
@@ -78,9 +75,9 @@ namespace Xceed.Wpf.AvalonDock
             AddVisualChild(root);
             Focusable = false;
 
-            // Views whose template could not be found before the manager was in its window get
-            // one now, or a plain text view if there is still none.
-            Loaded += (s, e) => { foreach (var entry in entries) EnsureView(entry, true); };
+            // The shown view, if its template could not be found before the manager was in its
+            // window, gets one now.
+            Loaded += (s, e) => UpdateSelection();
         }
 
         /// <summary>Raised when the close button of a tab is clicked.</summary>
@@ -257,18 +254,9 @@ namespace Xceed.Wpf.AvalonDock
             };
             entry.Header.MouseLeftButtonDown += (s, e) => OnHeaderMouseDown(entry, e);
 
-            // View host: its DataContext is the item; the view inside is made once.
-            Border host;
-            if (!hosts.TryGetValue(item, out host))
-            {
-                host = new Border { DataContext = item };
-                hosts.Add(item, host);
-            }
-
-            entry.Host = host;
-            host.Visibility = Visibility.Collapsed;
-            viewGrid.Children.Add(host);
-            EnsureView(entry, IsLoaded);
+            // View host: its DataContext is the item; the view inside is made when first shown.
+            entry.Host = new Border { DataContext = item, Visibility = Visibility.Collapsed };
+            viewGrid.Children.Add(entry.Host);
             return entry;
         }
 
@@ -309,17 +297,12 @@ namespace Xceed.Wpf.AvalonDock
             }
         }
 
-        /// <summary>
-        /// Gives the entry its view, made from the item type's DataTemplate the first time one is
-        /// found. Without a template, a text view is used only when allowFallback is set.
-        /// </summary>
-        private void EnsureView(DocumentEntry entry, bool allowFallback)
+        /// <summary>Gives the entry its view, made from the item type's DataTemplate the first time one is found.</summary>
+        private void EnsureView(DocumentEntry entry)
         {
             if (entry.Host.Child != null) return;
             var template = FindViewTemplate(entry.Item);
-            var view = template != null ? template.LoadContent() as UIElement : null;
-            if (view == null && allowFallback) view = new TextBlock { Text = Convert.ToString(entry.Item), Margin = new Thickness(8) };
-            if (view != null) entry.Host.Child = view;
+            if (template != null) entry.Host.Child = template.LoadContent() as UIElement;
         }
 
         private DataTemplate FindViewTemplate(object item)
@@ -352,6 +335,7 @@ namespace Xceed.Wpf.AvalonDock
             else if (shownEntry == null || shownEntry.FloatingWindow != null || !entries.Contains(shownEntry))
                 shownEntry = entries.LastOrDefault(x => x.FloatingWindow == null);
 
+            if (shownEntry != null) EnsureView(shownEntry);
             foreach (var entry in entries)
             {
                 entry.Model.IsSelected = entry == active;
@@ -402,7 +386,7 @@ namespace Xceed.Wpf.AvalonDock
                 return;
             }
 
-            EnsureView(entry, true);
+            EnsureView(entry);
             var floating = entry.Item as IFloatingDocument;
             if (floating != null) floating.BeforeFloating();
 

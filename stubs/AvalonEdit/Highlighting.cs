@@ -9,12 +9,9 @@ using System.Windows.Media;
 
 namespace ICSharpCode.AvalonEdit.Highlighting
 {
-    /// <summary>A syntax highlighting definition: a name, named colours and one rule set.</summary>
+    /// <summary>A syntax highlighting definition: one rule set.</summary>
     public interface IHighlightingDefinition
     {
-        string Name { get; }
-        IEnumerable<HighlightingColor> NamedHighlightingColors { get; }
-        HighlightingColor GetNamedColor(string name);   // null if there is none
         HighlightingRuleSet MainRuleSet { get; }
     }
 
@@ -24,7 +21,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         public HighlightingColor(string name, Color? foreground, Color? background, FontWeight? fontWeight, FontStyle? fontStyle)
         {
             Name = name;
-            Foreground = foreground;
             Background = background;
             FontWeight = fontWeight;
             FontStyle = fontStyle;
@@ -33,7 +29,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         }
 
         public string Name { get; }
-        public Color? Foreground { get; }
         public Color? Background { get; }
         public FontWeight? FontWeight { get; }
         public FontStyle? FontStyle { get; }

@@ -139,8 +139,6 @@ namespace ICSharpCode.AvalonEdit
             base.OnPropertyChanged(e);
             if (textView == null)
                 return;   // still in the constructor
-            if (e.Property == BackgroundProperty && Background != null)
-                box.Background = Background;
             if (e.Property == ForegroundProperty || e.Property == FontSizeProperty || e.Property == FontFamilyProperty
                 || e.Property == FontWeightProperty || e.Property == FontStyleProperty)
                 textView.InvalidateVisual();

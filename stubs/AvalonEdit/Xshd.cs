@@ -74,7 +74,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
                     }
                 }
             }
-            return new XshdDefinition(Attribute(root, "name") ?? string.Empty, colors, new HighlightingRuleSet(rules, spans));
+            return new XshdDefinition(new HighlightingRuleSet(rules, spans));
         }
 
         /// <summary>The child elements in the .xshd namespace (comments and other namespaces are skipped).</summary>
@@ -151,24 +151,12 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
 
         private sealed class XshdDefinition : IHighlightingDefinition
         {
-            private readonly Dictionary<string, HighlightingColor> colors;
-
-            public XshdDefinition(string name, Dictionary<string, HighlightingColor> colors, HighlightingRuleSet mainRuleSet)
+            public XshdDefinition(HighlightingRuleSet mainRuleSet)
             {
-                Name = name;
-                this.colors = colors;
                 MainRuleSet = mainRuleSet;
             }
 
-            public string Name { get; }
-            public IEnumerable<HighlightingColor> NamedHighlightingColors => colors.Values;
             public HighlightingRuleSet MainRuleSet { get; }
-
-            public HighlightingColor GetNamedColor(string name)
-            {
-                HighlightingColor color;
-                return name != null && colors.TryGetValue(name, out color) ? color : null;
-            }
         }
     }
 }

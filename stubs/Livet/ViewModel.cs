@@ -8,8 +8,8 @@ using Livet.Messaging;
 namespace Livet
 {
     /// <summary>
-    /// Base of the view models: property-change notification, a messenger and the disposables
-    /// that Dispose releases.
+    /// Base of the view models: property-change notification, a messenger and the release actions
+    /// that Dispose runs.
     /// </summary>
     public abstract class ViewModel : INotifyPropertyChanged, IDisposable
     {
@@ -43,17 +43,12 @@ namespace Livet
     }
 
     /// <summary>
-    /// Disposables and release actions that run once, in the order they were added, on Dispose.
+    /// Release actions that run once, in the order they were added, on Dispose.
     /// </summary>
     public class LivetCompositeDisposable : IDisposable
     {
         private readonly List<Action> releaseActions = new List<Action>();
         private bool disposed = false;
-
-        public void Add(IDisposable item)
-        {
-            Add(new Action(item.Dispose));
-        }
 
         public void Add(Action releaseAction)
         {

@@ -23,7 +23,7 @@ namespace MTail3.Tests
         [Fact]
         public void MemoTextIsRefusedUnderAnotherKey()
         {
-            var stored = Util.Encrypt("MTail3", Key, 128);
+            var stored = Util.Encrypt("memo", Key, 128);
 
             Assert.Throws<CryptographicException>(() => Util.Decrypt(stored, "another key text", 128));
         }

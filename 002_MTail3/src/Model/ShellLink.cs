@@ -13,7 +13,7 @@ namespace MTail3
     {
         HIDE = 0,
         MAXIMIZE = 3,
-        MINIMIZE = 6,
+        MINIMIZE = 7,
     }
 
     /// <summary>

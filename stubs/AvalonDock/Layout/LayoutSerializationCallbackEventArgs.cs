@@ -6,7 +6,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
 {
     /// <summary>
     /// Data of XmlLayoutSerializer.LayoutSerializationCallback, raised once for every
-    /// LayoutDocument element read. The handler supplies the item in Content, or sets Cancel.
+    /// LayoutDocument element read. The handler supplies the item in Content.
     /// </summary>
     public class LayoutSerializationCallbackEventArgs : EventArgs
     {
@@ -21,8 +21,5 @@ namespace Xceed.Wpf.AvalonDock.Layout
 
         /// <summary>The item that stands for Model; set by the handler.</summary>
         public object Content { get; set; }
-
-        /// <summary>Set by the handler to skip this document.</summary>
-        public bool Cancel { get; set; }
     }
 }

@@ -29,15 +29,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
         /// <summary>Raised for every LayoutDocument element read by Deserialize.</summary>
         public event EventHandler<LayoutSerializationCallbackEventArgs> LayoutSerializationCallback;
 
-        public void Serialize(TextWriter writer)
-        {
-            if (writer == null) throw new ArgumentNullException("writer");
-            using (var xml = XmlWriter.Create(writer, WriterSettings()))
-            {
-                BuildLayout().WriteTo(xml);
-            }
-        }
-
         public void Serialize(Stream stream)
         {
             if (stream == null) throw new ArgumentNullException("stream");
@@ -45,12 +36,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
             {
                 BuildLayout().WriteTo(xml);
             }
-        }
-
-        public void Deserialize(TextReader reader)
-        {
-            if (reader == null) throw new ArgumentNullException("reader");
-            ReadLayout(XDocument.Load(reader));
         }
 
         public void Deserialize(Stream stream)
@@ -61,8 +46,7 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
 
         private static XmlWriterSettings WriterSettings()
         {
-            // No XML declaration: the text may be stored in another encoding than the writer's.
-            // The caller's writer or stream is left open.
+            // No XML declaration; the caller's stream is left open.
             return new XmlWriterSettings
             {
                 OmitXmlDeclaration = true,
@@ -115,7 +99,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
                 var args = new LayoutSerializationCallbackEventArgs(model, null);
                 var handler = LayoutSerializationCallback;
                 if (handler != null) handler(this, args);
-                if (args.Cancel) continue;
 
                 model.Content = args.Content;
                 if (selected && args.Content != null) selectedContent = args.Content;
