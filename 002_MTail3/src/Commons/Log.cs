@@ -33,7 +33,7 @@ namespace MTail3.Commons
         public static void SetLogger(string logLevel)
         {
             Level parsed;
-            instance.level = Enum.TryParse(logLevel, true, out parsed) && string.Equals(parsed.ToString(), logLevel.Trim(), StringComparison.OrdinalIgnoreCase) ? parsed : Level.Info;
+            instance.level = Enum.TryParse(logLevel, true, out parsed) && Enum.IsDefined(typeof(Level), parsed) && string.Equals(parsed.ToString(), logLevel.Trim(), StringComparison.OrdinalIgnoreCase) ? parsed : Level.Info;
         }
 
         public static Log GetInstance()
