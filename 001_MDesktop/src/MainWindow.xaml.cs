@@ -325,11 +325,12 @@ namespace MDesktop
             if (hwndDesktop == IntPtr.Zero)
             {
                 IntPtr hwnd = IntPtr.Zero;
-                // This loop walks every top-level WorkerW and only ends on a match; FindWindowEx
-                // then returns zero and restarts from the first.
+                // This loop walks every top-level WorkerW until one holds the list view; after the
+                // last one FindWindowEx returns zero, and zero is returned.
                 while (hwndDesktop == IntPtr.Zero)
                 {
                     hwndDesktop = hwnd = SDK.FindWindowEx(IntPtr.Zero, hwnd, "WorkerW", null);
+                    if (hwnd == IntPtr.Zero) break;
                     if (hwndDesktop != IntPtr.Zero)
                         hwndDesktop = SDK.FindWindowEx(hwndDesktop, IntPtr.Zero, "SHELLDLL_DefView", null);
                     if (hwndDesktop != IntPtr.Zero)
@@ -394,6 +395,7 @@ namespace MDesktop
                     var bi = new BitmapImage();
                     var imageStream = new MemoryStream();
                     scaleImg.Save(imageStream, ImageFormat.Png);
+                    scaleImg.Dispose();
                     // The stream is rewound before BitmapImage reads it, otherwise it would decode
                     // from the end and find nothing.
                     imageStream.Position = 0;
