@@ -48,6 +48,15 @@ namespace MTail3.Tests
         }
 
         [Fact]
+        public void SettingThatIsNotANumberGivesTheDefault()
+        {
+            Assert.Equal(43d, "wide".ToDouble(43));
+            Assert.Equal(20d, "20".ToDouble(43));
+            Assert.Equal(10, "".ToInt(10));
+            Assert.Equal(12, "12".ToInt(10));
+        }
+
+        [Fact]
         public void SavedPlacementIsPulledBackOntoTheScreen()
         {
             var area = Screen.PrimaryScreen.WorkingArea;

@@ -16,14 +16,14 @@ namespace MTail3.Commons
         public static int ToInt(this string str, int def = 0)
         {
             var ret = def;
-            int.TryParse(str, out ret);
+            if (!int.TryParse(str, out ret)) ret = def;
             return ret;
         }
 
         public static double ToDouble(this string str, double def = 0)
         {
             var ret = def;
-            double.TryParse(str, out ret);
+            if (!double.TryParse(str, out ret)) ret = def;
             return ret;
         }
 

@@ -731,7 +731,7 @@ namespace MTail3.Commons
                 iniStr = iniStr.Replace("&#0a;", "\r\n");
 
                 // 外側"を消す
-                if (iniStr.StartsWith("\"")
+                if (iniStr.Length > 1 && iniStr.StartsWith("\"")
                     && iniStr.EndsWith("\""))
                 {
                     // Drops one quote from each end only when both ends have one; a value of just

@@ -278,7 +278,7 @@ namespace MTail3.Commons
 
                 // ロード後位置調整
                 win.Loaded += (c, d) => {
-                    var rect = new Rectangle((int)win.Left, (int)win.Top, (int)win.Width, (int)win.Height);
+                    var rect = new Rectangle((int)win.Left, (int)win.Top, (int)win.ActualWidth, (int)win.ActualHeight);
                     rect = NormalizePositionOnMultiMonitor(rect);
                     win.Left = rect.Left;
                     win.Top = rect.Top;

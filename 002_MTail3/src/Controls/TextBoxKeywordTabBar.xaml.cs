@@ -213,7 +213,7 @@ namespace MTail3.Controls
                 if (this.Items.IndexOf(current) < 0) return;
 
                 // スクロールを行う
-                var line = TextBox.Document.GetLineByOffset(current.CharIndex).LineNumber;
+                var line = TextBox.Document.GetLineByOffset(Math.Min(current.CharIndex, TextBox.Document.TextLength)).LineNumber;
                 var top = TextBox.TextArea.TextView.GetVisualTopByDocumentLine(line + 0);
                 TextBox.ScrollToVerticalOffset(top);
             }), System.Windows.Threading.DispatcherPriority.Background);

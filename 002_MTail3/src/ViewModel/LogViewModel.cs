@@ -884,17 +884,21 @@ namespace MTail3.ViewModel
                                     {
                                         Debug("ストリーム読み込み位置よりもストリームが長くなったため、読み込みを開始します。読み込むサイズ=" + (fs.Length - seek));
                                         // Reads everything from seek to the current end in one
-                                        // buffer. seek is advanced by the buffer length, not by
-                                        // the count Read returns.
+                                        // buffer. The first read of the file takes it all; later
+                                        // reads take it up to the last line end, and an unfinished
+                                        // line (or character) is read again once the rest arrives.
                                         byte[] readBuf = new byte[fs.Length - seek];
                                         fs.Read(readBuf, 0, readBuf.Length);
-                                        seek += readBuf.Length;
+                                        byte[] lineEnd = Enc.Encoding.GetBytes("\n");
+                                        int readLength = readBuf.Length - readBuf.Length % lineEnd.Length;
+                                        while (seek > 0 && readLength > 0 && (readBuf[readLength - 1] != lineEnd[lineEnd.Length - 1] || readBuf[readLength - lineEnd.Length] != lineEnd[0])) readLength -= lineEnd.Length;
+                                        seek += readLength;
 
                                         // Decodes with the encoding selected when this chunk is
                                         // read. Changing Enc sets reloadFlg, which ends the inner
                                         // loop, clears the view and reopens the file from offset
                                         // 0.
-                                        string str = Enc.Encoding.GetString(readBuf);
+                                        string str = Enc.Encoding.GetString(readBuf, 0, readLength);
 
                                         // 改行コードがCRLFでも対応
                                         str = str.Replace("\r", string.Empty);
@@ -917,10 +921,11 @@ namespace MTail3.ViewModel
                                         // Invoke rather than BeginInvoke, so the worker waits
                                         // until the UI has added these lines before it polls
                                         // again.
-                                        Application.Current.Dispatcher.Invoke(new Action(() =>
-                                        {
-                                            updateDocument(lines);
-                                        }));
+                                        if (readLength > 0)
+                                            Application.Current.Dispatcher.Invoke(new Action(() =>
+                                            {
+                                                updateDocument(lines);
+                                            }));
                                         isFirst = false;
                                     }
                                     Thread.Sleep(100);

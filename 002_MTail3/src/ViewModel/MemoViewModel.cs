@@ -245,7 +245,7 @@ namespace MTail3.ViewModel
                             catch (Exception ex)
                             {
                                 Log.GetInstance().Error("例外発生", ex);
-                                throw;
+                                Application.Current.Dispatcher.BeginInvoke(new System.Action(() => MessageBox.Show(Resources.MEMOVIEW_FAILED_WRITE, "MTail3")));
                             }
 
                         },
@@ -325,8 +325,8 @@ namespace MTail3.ViewModel
 
 									bUpdateText = true;
 									updateText = text;
-									// UIスレッドで
-									Application.Current.Dispatcher.Invoke(new System.Action(() =>
+									// UIスレッドで(ロック中なので待たない: 入力中のUIスレッドがこのロックを待つ)
+									Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
 									{
 										try
 										{
