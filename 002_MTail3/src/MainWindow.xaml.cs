@@ -302,7 +302,7 @@ namespace MTail3
 
                             var licensePath = Path.Combine(basePath, Path.GetFileNameWithoutExtension(matchLink.Value) + ext);
 
-                            if (File.Exists(licensePath) == false) File.Delete(licensePath);
+                            if (File.Exists(licensePath) == true) File.Delete(licensePath);
                             client.DownloadFile(matchLink.Groups["link"].Value, licensePath);
 
                             // 解凍する
@@ -466,7 +466,7 @@ namespace MTail3
                     return new IntPtr(16/*HTBOTTOMLEFT*/);
                 else if (new Rect(Width - resizeHandleWidth, Height - resizeHandleWidth_Height, resizeHandleWidth, resizeHandleWidth_Height).Contains(ptClient))
                     return new IntPtr(17/*HTBOTTOMRIGHT*/);
-                else if (new Rect(0, 0, Width, resizeHandleWidth).Contains(ptClient))
+                else if (new Rect(0, 0, Width, resizeHandleWidth_Height).Contains(ptClient))
                     return new IntPtr(12/*HTTOP*/);
                 else if (new Rect(0, 0, resizeHandleWidth, Height).Contains(ptClient))
                     return new IntPtr(10/*HTLEFT*/);

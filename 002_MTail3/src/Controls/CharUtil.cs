@@ -55,7 +55,7 @@ namespace MTail3.Controls
         }
 
         public static double CharHeight = 0;
-        public static double[] CharWidthTable = new double[0xFFFF];
+        public static double[] CharWidthTable = new double[0x10000];
         private static FontFamily FontFamily = null;
         private static double FontSize = -1;
 

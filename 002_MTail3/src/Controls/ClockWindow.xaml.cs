@@ -105,6 +105,8 @@ namespace MTail3.Controls
 		{
 			System.Drawing.Rectangle rect = new System.Drawing.Rectangle((int)Left, (int)Top, (int)Width, (int)Height);
 			rect = Util.NormalizePositionOnMultiMonitor(rect);
+			Left = rect.Left;
+			Top = rect.Top;
 		}
 
 		/// <summary>
@@ -116,6 +118,8 @@ namespace MTail3.Controls
 			// INIから座標を復元
 			Top = IniFile.GetInt("ClockWindow", "Top", 10);
 			Left = IniFile.GetInt("ClockWindow", "Left", 10);
+			// 画面外なら画面内に戻す
+			ClockWindow_SourceInitialized(sender, e);
 		}
 
 		private void ClockWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)

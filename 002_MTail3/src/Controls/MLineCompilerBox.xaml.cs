@@ -88,7 +88,7 @@ namespace MTail3.Controls
 
                 // まずはコンパイル
                 var compileResult = codeProvider.CompileAssemblyFromSource(param, new[] { code });
-                if (0 < compileResult.Errors.Count)
+                if (compileResult.Errors.HasErrors)
                 {
                     // 失敗
                     var sb = new StringBuilder();

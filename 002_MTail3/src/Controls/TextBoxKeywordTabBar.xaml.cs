@@ -80,6 +80,11 @@ namespace MTail3.Controls
             }
         }
         /// <summary>
+        /// イベントを登録済みのテキストボックス(バインディング経由では値が先に保存されるため)
+        /// </summary>
+        private TextEditor registeredTextBox = null;
+
+        /// <summary>
         /// 登録先になるテキストボックスを設定
         /// </summary>
         public TextEditor TextBox
@@ -87,21 +92,22 @@ namespace MTail3.Controls
             set
             {
                 // 既に登録されているものは登録を削除させる
-                if (TextBox != null)
+                if (registeredTextBox != null && registeredTextBox != value)
                 {
-                    TextBox.TextChanged -= TextBox_TextChanged;
-                    TextBox.TextArea.Caret.PositionChanged -= TextBox_SelectionChanged;
+                    registeredTextBox.TextChanged -= TextBox_TextChanged;
+                    registeredTextBox.TextArea.Caret.PositionChanged -= TextBox_SelectionChanged;
                 }
 
-                // 値を保存
+                // 値を保存(変更時のコールバックでこのセッターが再度呼ばれる)
                 this.SetValue(TextBoxProperty, value);
 
                 // プロパティ変更を登録する(同期)
-                if (TextBox != null)
+                if (TextBox != null && TextBox != registeredTextBox)
                 {
                     TextBox.TextChanged += TextBox_TextChanged;
                     TextBox.TextArea.Caret.PositionChanged += TextBox_SelectionChanged;
                 }
+                registeredTextBox = TextBox;
             }
             get
             {

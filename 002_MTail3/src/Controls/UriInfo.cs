@@ -86,8 +86,9 @@ namespace MTail3.Controls
                 {
                     if (isImage)
                     {
-                        System.Net.WebClient wc = new System.Net.WebClient();
-                        byte[] data =  wc.DownloadData(path);
+                        byte[] data;
+                        using (System.Net.WebClient wc = new System.Net.WebClient())
+                            data = wc.DownloadData(path);
 
                         Commons.Util.ImagePopup(data, 250);
 

@@ -696,14 +696,16 @@ namespace MTail3.ViewModel
                     if (File.Exists(backgroundImagePath))
                     {
                         BitmapImage ImageSource = new BitmapImage();
-                        var fs = File.OpenRead(backgroundImagePath);
-                        ImageSource.BeginInit();
-                        // OnLoad decodes the whole image during EndInit, so the stream can be
-                        // closed right afterwards and the file is not kept locked.
-                        ImageSource.CacheOption = BitmapCacheOption.OnLoad;
-                        ImageSource.StreamSource = fs;
-                        ImageSource.EndInit();
-                        fs.Close();
+                        using (var fs = File.OpenRead(backgroundImagePath))
+                        {
+                            ImageSource.BeginInit();
+                            // OnLoad decodes the whole image during EndInit, so the stream can be
+                            // closed right afterwards and the file is not kept locked.
+                            ImageSource.CacheOption = BitmapCacheOption.OnLoad;
+                            ImageSource.StreamSource = fs;
+                            ImageSource.EndInit();
+                            fs.Close();
+                        }
                         (document as LogDocument).ViewModel.BackgroundImageSource = ImageSource;
                     }
                 }

@@ -223,7 +223,7 @@ namespace MTail3.ViewModel
                         {
                             try
                             {
-                                lock (objSaveMemoLock)
+                                lock (objLockLastTime) lock (objSaveMemoLock)
                                 {
                                     try
                                     {
@@ -279,7 +279,7 @@ namespace MTail3.ViewModel
 			try
 			{
 				// Each pass takes objLockLastTime and then objSaveMemoLock, the same order the
-				// text-change path uses, so a save and a reload never interleave on lastTime.
+				// delayed save uses, so a save and a reload never interleave on lastTime.
 				while (!memoWatchWorker.CancellationPending)
 				{
 					bool bSuccess = false;

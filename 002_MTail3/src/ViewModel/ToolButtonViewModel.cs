@@ -127,9 +127,8 @@ namespace MTail3.ViewModel
         {
             try
             {
-                // File.Exists is false for a folder target, so a shortcut to a folder gets the
-                // not-found message.
-                if (!File.Exists(LinkInfo.TargetPath))
+                // A target that is neither a file nor a folder gets the not-found message.
+                if (!File.Exists(LinkInfo.TargetPath) && !Directory.Exists(LinkInfo.TargetPath))
                 {
                     MessageBox.Show(MTail3.Properties.Resources.SHORTCUT_TARGET_NOTFOUND);
                     return;
@@ -207,8 +206,8 @@ namespace MTail3.ViewModel
                                 };
                                 // The icon comes from the shortcut file; Int32Rect.Empty takes the
                                 // whole icon.
-                                System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(item);
-                                tvm.ImageSource = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                                using (System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(item))
+                                    tvm.ImageSource = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                             }
                             // Order follows Directory.GetFiles, which is not guaranteed to be
                             // sorted.
