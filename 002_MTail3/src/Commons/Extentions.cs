@@ -15,14 +15,14 @@ namespace MTail3.Commons
 
         public static int ToInt(this string str, int def = 0)
         {
-            var ret = def;
+            int ret;
             if (!int.TryParse(str, out ret)) ret = def;
             return ret;
         }
 
         public static double ToDouble(this string str, double def = 0)
         {
-            var ret = def;
+            double ret;
             if (!double.TryParse(str, out ret)) ret = def;
             return ret;
         }

@@ -704,7 +704,6 @@ namespace MTail3.ViewModel
                             ImageSource.CacheOption = BitmapCacheOption.OnLoad;
                             ImageSource.StreamSource = fs;
                             ImageSource.EndInit();
-                            fs.Close();
                         }
                         (document as LogDocument).ViewModel.BackgroundImageSource = ImageSource;
                     }
