@@ -211,18 +211,18 @@ namespace MTail3.ViewModel
                     targetDir = value;
                     RaisePropertyChanged("TargetDir");
 
-                    bool error = false;
+                    bool isValid = false;
                     try
                     {
-                        // Here the "error" flag is really true when the folder is empty or exists;
-                        // true gives a white background and false gives pink. Any exception from
-                        // the path check leaves it false, so the field turns pink.
-                        error = string.IsNullOrEmpty(targetDir) || Directory.Exists(targetDir);
+                        // The folder is valid when it is empty or exists; valid gives a white
+                        // background and invalid gives pink. Any exception from the path check
+                        // leaves it invalid, so the field turns pink.
+                        isValid = string.IsNullOrEmpty(targetDir) || Directory.Exists(targetDir);
                     }
                     catch (Exception)
                     {
                     }
-                    TargetDirBrush = error ? Brushes.White : Brushes.LightPink;
+                    TargetDirBrush = isValid ? Brushes.White : Brushes.LightPink;
                 }
                 catch (Exception ex)
                 {
@@ -410,12 +410,10 @@ namespace MTail3.ViewModel
                             try
                             {
                                 var newToolBar = ToolButtonViewModel.Load(LauncherPath, true);
-                                bool matched = false;
-                                // "matched" is true when the toolbar has changed, not when it
-                                // matches.
+                                bool changed = false;
                                 if (toolBarItems.Count() != newToolBar.Count())
                                 {
-                                    matched = true;
+                                    changed = true;
                                 }
                                 else
                                 {
@@ -424,13 +422,13 @@ namespace MTail3.ViewModel
                                         if (newToolBar[i].FilePath != toolBarItems[i].FilePath ||
                                             newToolBar[i].LastWriteTime != toolBarItems[i].LastWriteTime)
                                         {
-                                            matched = true;
+                                            changed = true;
                                             break;
                                         }
                                     }
 
                                 }
-                                if (matched)
+                                if (changed)
                                 {
                                     // The collection is bound to the UI, so the replacement is
                                     // marshalled to the dispatcher thread.
@@ -482,10 +480,7 @@ namespace MTail3.ViewModel
 
                         foreach (var file in Directory.GetFiles(DataFolder, "*.layout"))
                         {
-                            var pofileName = Path.GetFileNameWithoutExtension(file);
-
-
-                            profiles.Add(pofileName);
+                            profiles.Add(Path.GetFileNameWithoutExtension(file));
                         }
 
                         // After this the list never comes back empty from the first load.
@@ -580,7 +575,7 @@ namespace MTail3.ViewModel
                         {
                             // This reuses the fixed memo ContentId, so NewDocument returns a
                             // MemoDocument and the cast is not null.
-                            memoDocument = NewDocument("00000000-0000-0000-0000-000000000000") as MemoDocument;
+                            memoDocument = NewDocument(MemoDocument.GUID_MEMO) as MemoDocument;
                             Documents.Add(memoDocument);
                         }
                         // During settings restore the memo tab is added without taking focus, so
@@ -681,7 +676,7 @@ namespace MTail3.ViewModel
                 // This all-zero GUID is the fixed ContentId of the memo tab. IsShowMemoView passes
                 // the same string, and layout restore relies on it to rebuild a MemoDocument
                 // instead of a LogDocument.
-                if (contentId == "00000000-0000-0000-0000-000000000000")
+                if (contentId == MemoDocument.GUID_MEMO)
                 {
                     document = new MemoDocument(Messenger, this);
                 }
@@ -695,17 +690,17 @@ namespace MTail3.ViewModel
                     var backgroundImagePath = Path.Combine(LauncherPath, "_background.png");
                     if (File.Exists(backgroundImagePath))
                     {
-                        BitmapImage ImageSource = new BitmapImage();
+                        BitmapImage backgroundImage = new BitmapImage();
                         using (var fs = File.OpenRead(backgroundImagePath))
                         {
-                            ImageSource.BeginInit();
+                            backgroundImage.BeginInit();
                             // OnLoad decodes the whole image during EndInit, so the stream can be
                             // closed right afterwards and the file is not kept locked.
-                            ImageSource.CacheOption = BitmapCacheOption.OnLoad;
-                            ImageSource.StreamSource = fs;
-                            ImageSource.EndInit();
+                            backgroundImage.CacheOption = BitmapCacheOption.OnLoad;
+                            backgroundImage.StreamSource = fs;
+                            backgroundImage.EndInit();
                         }
-                        (document as LogDocument).ViewModel.BackgroundImageSource = ImageSource;
+                        (document as LogDocument).ViewModel.BackgroundImageSource = backgroundImage;
                     }
                 }
 
@@ -828,7 +823,7 @@ namespace MTail3.ViewModel
                             () =>
                             {
                                 var folder = LauncherPath;
-                                var linkFolderTypnFile = Path.Combine(folder, Resources.LINK_FOLDER_TEXTFILE_NAME);
+                                var linkFolderTextFile = Path.Combine(folder, Resources.LINK_FOLDER_TEXTFILE_NAME);
 
                                 if (!Directory.Exists(folder))
                                 {
@@ -837,9 +832,9 @@ namespace MTail3.ViewModel
 
                                 // The note file is written only when it is missing, so a user's
                                 // edits are never overwritten.
-                                if (!File.Exists(linkFolderTypnFile))
+                                if (!File.Exists(linkFolderTextFile))
                                 {
-                                    File.WriteAllText(linkFolderTypnFile, Resources.LINK_FOLDER_TEXTFILE_CONTENT);
+                                    File.WriteAllText(linkFolderTextFile, Resources.LINK_FOLDER_TEXTFILE_CONTENT);
                                 }
 
                                 var processStartInfo = new ProcessStartInfo();
@@ -879,17 +874,17 @@ namespace MTail3.ViewModel
                                 // A null result means the dialog was cancelled. Only the first
                                 // selected file is opened.
                                 if (files == null) return;
-                                var doc1 = searchDocument(files[0]);
+                                var document = searchDocument(files[0]);
 
-                                if (doc1 == null)
+                                if (document == null)
                                 {
-                                    doc1 = NewDocument() as LogDocument;
+                                    document = NewDocument() as LogDocument;
 
-                                    doc1.ViewModel.FilePath = files[0];
-                                    setEncoding((doc1 as LogDocument).ViewModel);
-                                    this.Documents.Add(doc1);
+                                    document.ViewModel.FilePath = files[0];
+                                    setEncoding(document.ViewModel);
+                                    this.Documents.Add(document);
                                 }
-                                ActiveDocument = doc1;
+                                ActiveDocument = document;
                             });
                     }
                     return m_openDocumentCommand;
@@ -918,7 +913,7 @@ namespace MTail3.ViewModel
                         m_createProfileCommand = new RelayCommand(
                             () =>
                             {
-                                var name = Microsoft.VisualBasic.Interaction.InputBox(Resources.CREATE_PROFILE_DESCRIPTION, Resources.CREATE_PROFILE_TITLE, string.Empty, -1, -1);
+                                var name = Interaction.InputBox(Resources.CREATE_PROFILE_DESCRIPTION, Resources.CREATE_PROFILE_TITLE);
                                 // A cancelled or empty input box gives an empty string, and no
                                 // profile is created. Duplicate names are not checked here.
                                 if (string.IsNullOrEmpty(name)) return;
@@ -928,8 +923,7 @@ namespace MTail3.ViewModel
                                 // it in the list. LauncherPath is read after the switch, so the
                                 // background goes into the new profile's folder.
                                 CurrentProfile = name;
-                                var path = LauncherPath;
-                                saveDefaultBackground(path);
+                                saveDefaultBackground(LauncherPath);
                             });
                     }
                     return m_createProfileCommand;
@@ -991,8 +985,8 @@ namespace MTail3.ViewModel
                                 // The file paths are taken while the profile to delete is still
                                 // current, because switching profiles changes what these
                                 // properties return.
-                                var settingFile = this.LayoutFile;
-                                var saveFile = this.SettingFile;
+                                var layoutFile = this.LayoutFile;
+                                var settingFile = this.SettingFile;
                                 var launcherFolder = this.LauncherPath;
 
 
@@ -1008,11 +1002,11 @@ namespace MTail3.ViewModel
                                 try
                                 {
 
+                                    if (File.Exists(layoutFile))
+                                        File.Delete(layoutFile);
+
                                     if (File.Exists(settingFile))
                                         File.Delete(settingFile);
-
-                                    if (File.Exists(saveFile))
-                                        File.Delete(saveFile);
 
                                     if (Directory.Exists(launcherFolder))
                                         Directory.Delete(launcherFolder, true);
@@ -1122,36 +1116,36 @@ namespace MTail3.ViewModel
                         var activeTabName = settingXml.SelectSingleNode("/settings/ActiveTabName").InnerText;
 
                         // 保存用のXmlファイルを作る
-                        var settingXml3 = new XmlDocument();
-                        var settingXmlRoot = settingXml3.AppendChild(settingXml3, "LayoutRoot");
-                        settingXml3.AppendAttribute(settingXmlRoot, "xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
-                        settingXml3.AppendAttribute(settingXmlRoot, "xmlns:xsd", "http://www.w3.org/2001/XMLSchema");
+                        var layoutXml = new XmlDocument();
+                        var layoutRoot = layoutXml.AppendChild(layoutXml, "LayoutRoot");
+                        layoutXml.AppendAttribute(layoutRoot, "xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
+                        layoutXml.AppendAttribute(layoutRoot, "xmlns:xsd", "http://www.w3.org/2001/XMLSchema");
 
-                        var settingXmlPanel1 = settingXml3.AppendChild(settingXmlRoot, "RootPanel");
-                        settingXml3.AppendAttribute(settingXmlPanel1, "Orientation", "Horizontal");
+                        var rootPanel = layoutXml.AppendChild(layoutRoot, "RootPanel");
+                        layoutXml.AppendAttribute(rootPanel, "Orientation", "Horizontal");
 
-                        var settingXmlPanel2 = settingXml3.AppendChild(settingXmlPanel1, "LayoutDocumentPane");
+                        var documentPane = layoutXml.AppendChild(rootPanel, "LayoutDocumentPane");
 
                         // LastOpenFiles is a comma-separated path list, and each path becomes one
                         // tab with a new ContentId. The tab whose path equals ActiveTabName is
                         // marked selected.
                         foreach (var file in lastOpenFiles.Split(','))
                         {
-                            var settingXmlDocument = settingXml3.AppendChild(settingXmlPanel2, "LayoutDocument");
-                            settingXml3.AppendAttribute(settingXmlDocument, "Title", Path.GetFileNameWithoutExtension(file));
+                            var layoutDocument = layoutXml.AppendChild(documentPane, "LayoutDocument");
+                            layoutXml.AppendAttribute(layoutDocument, "Title", Path.GetFileNameWithoutExtension(file));
                             if (file == activeTabName)
-                                settingXml3.AppendAttribute(settingXmlDocument, "IsSelected", "True");
-                            settingXml3.AppendAttribute(settingXmlDocument, "ContentId", Guid.NewGuid().ToString());
-                            settingXml3.AppendAttribute(settingXmlDocument, "FilePath", file);
+                                layoutXml.AppendAttribute(layoutDocument, "IsSelected", "True");
+                            layoutXml.AppendAttribute(layoutDocument, "ContentId", Guid.NewGuid().ToString());
+                            layoutXml.AppendAttribute(layoutDocument, "FilePath", file);
                         }
                         // An existing profile with the same name is overwritten without asking.
-                        var settingFilePath = Path.Combine(DataFolder, profileName + ".layout");
-                        settingXml3.Save(settingFilePath);
+                        var layoutFilePath = Path.Combine(DataFolder, profileName + ".layout");
+                        layoutXml.Save(layoutFilePath);
 
 
-                        var saveFilePath = Path.Combine(DataFolder, profileName + ".ini");
-                        IniFile.WriteString("Values", "TargetDir", searchDir, saveFilePath);
-                        IniFile.WriteString("Values", "TargetExt", searchPattern, saveFilePath);
+                        var iniFilePath = Path.Combine(DataFolder, profileName + ".ini");
+                        IniFile.WriteString("Values", "TargetDir", searchDir, iniFilePath);
+                        IniFile.WriteString("Values", "TargetExt", searchPattern, iniFilePath);
 
                         // 背景用画像を保存しておく
                         saveDefaultBackground(GetLauncherPath(profileName));
@@ -1278,8 +1272,8 @@ namespace MTail3.ViewModel
 
                                         // Only the top level of the folder is searched; subfolders
                                         // are ignored.
-                                        var dir2 = Directory.GetFiles(dir, "*", SearchOption.TopDirectoryOnly);
-                                        foreach (var file in dir2)
+                                        var files = Directory.GetFiles(dir, "*", SearchOption.TopDirectoryOnly);
+                                        foreach (var file in files)
                                         {
                                             try
                                             {
@@ -1293,17 +1287,17 @@ namespace MTail3.ViewModel
                                                 {
                                                     if (File.Exists(file))
                                                     {
-                                                        var doc1 = searchDocument(file);
+                                                        var document = searchDocument(file);
 
-                                                        if (doc1 == null)
+                                                        if (document == null)
                                                         {
-                                                            doc1 = NewDocument() as LogDocument;
+                                                            document = NewDocument() as LogDocument;
 
-                                                            doc1.ViewModel.FilePath = file;
-                                                            setEncoding((doc1 as LogDocument).ViewModel);
-                                                            this.Documents.Add(doc1);
+                                                            document.ViewModel.FilePath = file;
+                                                            setEncoding(document.ViewModel);
+                                                            this.Documents.Add(document);
                                                         }
-                                                        ActiveDocument = doc1;
+                                                        ActiveDocument = document;
                                                     }
                                                 }
                                             }
@@ -1427,17 +1421,17 @@ namespace MTail3.ViewModel
             {
                 foreach (var uri in urilist)
                 {
-                    var doc1 = searchDocument(uri.LocalPath);
+                    var document = searchDocument(uri.LocalPath);
 
-                    if (doc1 == null)
+                    if (document == null)
                     {
-                        doc1 = NewDocument() as LogDocument;
+                        document = NewDocument() as LogDocument;
 
-                        doc1.ViewModel.FilePath = uri.LocalPath;
-                        setEncoding((doc1 as LogDocument).ViewModel);
-                        this.Documents.Add(doc1);
+                        document.ViewModel.FilePath = uri.LocalPath;
+                        setEncoding(document.ViewModel);
+                        this.Documents.Add(document);
                     }
-                    ActiveDocument = doc1;
+                    ActiveDocument = document;
                 }
 
             }
@@ -1513,10 +1507,9 @@ namespace MTail3.ViewModel
                     if (doc2 is LogDocument)
                     {
                         var vm = (doc2 as LogDocument).ViewModel;
-                        var path = vm.FilePath;
                         // Settings for each tab are keyed by file path in a "Values_<path>"
                         // section, so two tabs with the same file share one section.
-                        var sectionName = "Values_" + path;
+                        var sectionName = "Values_" + vm.FilePath;
 
                         IniFile.WriteString(sectionName, "Enc", vm.Enc.Name, SettingFile);
                         IniFile.WriteString(sectionName, "HighlightPattern", vm.HighlightPattern, SettingFile);
@@ -1534,8 +1527,7 @@ namespace MTail3.ViewModel
                     if (doc2 is MemoDocument)
                     {
                         var vm = (doc2 as MemoDocument).ViewModel;
-                        var path = vm.FilePath;
-                        var sectionName = "Values_" + path;
+                        var sectionName = "Values_" + vm.FilePath;
 
                         IniFile.WriteBool(sectionName, "TextWrapping", vm.TextWrapping == System.Windows.TextWrapping.Wrap, SettingFile);
                         IniFile.WriteString(sectionName, "FontSize", vm.FontSize.ToString(), SettingFile);
@@ -1620,8 +1612,7 @@ namespace MTail3.ViewModel
                     if (doc2 is LogDocument)
                     {
                         var vm = (doc2 as LogDocument).ViewModel;
-                        var path = vm.FilePath;
-                        var sectionName = "Values_" + path;
+                        var sectionName = "Values_" + vm.FilePath;
                         vm.TitleRemovePattern = TitleRemovePattern;
 
                         // A saved encoding name with no matching item in EncItems leaves the
@@ -1641,8 +1632,7 @@ namespace MTail3.ViewModel
                     if (doc2 is MemoDocument)
                     {
                         var vm = (doc2 as MemoDocument).ViewModel;
-                        var path = vm.FilePath;
-                        var sectionName = "Values_" + path;
+                        var sectionName = "Values_" + vm.FilePath;
 
                         vm.TextWrapping = IniFile.GetBool(sectionName, "TextWrapping", false, SettingFile) ? TextWrapping.Wrap : TextWrapping.NoWrap;
                         vm.FontSize = IniFile.GetString(sectionName, "FontSize", vm.FontSize.ToString(), SettingFile).ToDouble(0);
