@@ -28,15 +28,15 @@ namespace MTail3.Document
 			this.m_viewModel = new LogViewModel(messenger, mainModel);
 			// Title and tooltip are recomputed only when FilePath or TitleRemovePattern changes;
 			// every other property change returns here.
-			this.m_viewModel.PropertyChanged += new PropertyChangedEventHandler((o, e) =>
+			this.m_viewModel.PropertyChanged += (o, e) =>
 					{
 						try
 						{
-							if ((!(e.PropertyName == "FilePath")) && (!(e.PropertyName == "TitleRemovePattern")))
+							if (e.PropertyName != "FilePath" && e.PropertyName != "TitleRemovePattern")
 							{
 								return;
 							}
-							string str = Path.GetFileName(this.m_viewModel.FilePath);
+							string title = Path.GetFileName(this.m_viewModel.FilePath);
 							// Any exception from a pattern stops the remaining removals, but the
 							// title still takes whatever was stripped before it.
 							try
@@ -46,12 +46,12 @@ namespace MTail3.Document
 									// TitleRemovePattern holds several regexes separated by '/',
 									// applied in order to the file name. Empty pieces are skipped,
 									// so "a//b" removes a, then b.
-									string[] source = this.m_viewModel.TitleRemovePattern.Split(new char[] { '/' });
-									foreach (string str2 in source)
+									string[] patterns = this.m_viewModel.TitleRemovePattern.Split('/');
+									foreach (string pattern in patterns)
 									{
-										if (!string.IsNullOrEmpty(str2))
+										if (!string.IsNullOrEmpty(pattern))
 										{
-											str = System.Text.RegularExpressions.Regex.Replace(str, str2, string.Empty);
+											title = System.Text.RegularExpressions.Regex.Replace(title, pattern, string.Empty);
 										}
 									}
 								}
@@ -59,7 +59,7 @@ namespace MTail3.Document
 							catch (Exception)
 							{
 							}
-							Title = str;
+							Title = title;
 							ToolTip = this.m_viewModel.FilePath;
 						}
 						catch (Exception e2)
@@ -67,7 +67,7 @@ namespace MTail3.Document
 							Log.GetInstance().Error("例外発生", e2);
 							throw;
 						}
-					});
+					};
 
 		}
 	}

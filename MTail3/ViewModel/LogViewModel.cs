@@ -135,7 +135,7 @@ namespace MTail3.ViewModel
                     if (highlightPatternUpdateTimer != null)
                         highlightPatternUpdateTimer.Dispose();
                     // Debounce: every change replaces the timer, so the view receives the pattern
-                    // only once it has been unchanged for MAX_LINE milliseconds (1000). The timer
+                    // only once it has been unchanged for 1000 ms. The timer
                     // fires once because its period is Timeout.Infinite.
                     highlightPatternUpdateTimer = new Timer(c =>
                     {
@@ -155,7 +155,7 @@ namespace MTail3.ViewModel
                             MTail3.Commons.Log.GetInstance().Error("例外発生", e);
                             throw;
                         }
-                    }, null, MAX_LINE, Timeout.Infinite);
+                    }, null, 1000, Timeout.Infinite);
                 }
                 catch (Exception e)
                 {
@@ -207,7 +207,7 @@ namespace MTail3.ViewModel
                             MTail3.Commons.Log.GetInstance().Error("例外発生", e);
                             throw;
                         }
-                    }, null, MAX_LINE, Timeout.Infinite);
+                    }, null, 1000, Timeout.Infinite);
                 }
                 catch (Exception e)
                 {
@@ -283,7 +283,7 @@ namespace MTail3.ViewModel
                             MTail3.Commons.Log.GetInstance().Error("例外発生", e);
                             throw;
                         }
-                    }, null, MAX_LINE, Timeout.Infinite);
+                    }, null, 1000, Timeout.Infinite);
                 }
                 catch (Exception e)
                 {
@@ -428,7 +428,7 @@ namespace MTail3.ViewModel
         }
         #endregion
 
-        #region EncList変更通知プロパティ
+        #region EncItems変更通知プロパティ
         private ObservableCollection<EncodingItem> encItems = null;
         public ObservableCollection<EncodingItem> EncItems
         {
@@ -531,7 +531,7 @@ namespace MTail3.ViewModel
         {
         }
         /// <summary>
-        /// 画面用ViewModelプロパティ(ICommitable)
+        /// 画面用ViewModelプロパティ
         /// </summary>
         public MainWindowViewModel MainModel
         {
@@ -560,7 +560,7 @@ namespace MTail3.ViewModel
         Queue<string> pendingLines = new Queue<string>();
 
         // 停止解除用停止前情報
-        private bool beforeStop = false;
+        private bool stoppedBeforeHidden = false;
 
         // 再リロード要請
         private bool reloadFlg = false;
@@ -694,9 +694,9 @@ namespace MTail3.ViewModel
                 if (!string.IsNullOrEmpty(target))
                 {
 
-                    string temp = Path.Combine(Env.RootDir, "overflow_log.txt");
-                    File.WriteAllText(temp, target, enc.Encoding);
-                    System.Diagnostics.Process.Start(temp);
+                    string overflowFilePath = Path.Combine(Env.RootDir, "overflow_log.txt");
+                    File.WriteAllText(overflowFilePath, target, enc.Encoding);
+                    System.Diagnostics.Process.Start(overflowFilePath);
                     return;
                 }
             }
@@ -772,7 +772,7 @@ namespace MTail3.ViewModel
                     LogView.Focus();
                     // Resuming empties the pending queue and redraws from history, so lines read
                     // while the tab was hidden appear at once.
-                    if (!beforeStop)
+                    if (!stoppedBeforeHidden)
                         Stop = false;
                 }
                 else
@@ -780,7 +780,7 @@ namespace MTail3.ViewModel
                     // The stop state is saved when the tab is hidden, so a tab the user had
                     // stopped stays stopped when shown again. A tab stopped only because it was
                     // hidden resumes.
-                    beforeStop = stop;
+                    stoppedBeforeHidden = stop;
                     if (!stop)
                         Stop = true;
                 }
@@ -1059,7 +1059,7 @@ namespace MTail3.ViewModel
                             // ただしMTAILを含むものは除去しない
                             if (!line.StartsWith("@MTailColor"))
                                 replacedLine = Regex.Replace(line, hiddenPattern, string.Empty);
-                        };
+                        }
                     }
 
                     // Long lines are cut to MAX_CHAR_IN_LINE (500) characters, followed by a
