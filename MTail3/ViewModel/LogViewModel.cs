@@ -888,6 +888,7 @@ namespace MTail3.ViewModel
                                         // reads take it up to the last line end, and an unfinished
                                         // line (or character) is read again once the rest arrives.
                                         byte[] readBuf = new byte[fs.Length - seek];
+                                        fs.Position = seek;
                                         fs.Read(readBuf, 0, readBuf.Length);
                                         byte[] lineEnd = Enc.Encoding.GetBytes("\n");
                                         int readLength = readBuf.Length - readBuf.Length % lineEnd.Length;
