@@ -9,7 +9,8 @@ namespace MTail3
     public partial class App : Application
     {
         /// <summary>
-        /// Held for the whole run, so a second MTail3 finds it taken and ends at once.
+        /// Held for the whole run, so a second MTail3 finds it taken and ends after waiting up to
+        /// one second.
         /// </summary>
         private CommonMutex mutex = new CommonMutex();
 

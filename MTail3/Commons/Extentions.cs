@@ -46,15 +46,15 @@ namespace MTail3.Commons
         /// <summary>
         /// 透過設定を行う
         /// </summary>
-        public static void ToTransparentWindow(this Window x, bool transparent)
+        public static void ToTransparentWindow(this Window window, bool transparent)
         {
-            var handle = new WindowInteropHelper(x).Handle;
+            var handle = new WindowInteropHelper(window).Handle;
             // Read-modify-write changes only this one bit and keeps the other extended styles.
-            int winStyle = SDK.GetWindowLong(handle, GWL_EXSTYLE);
+            int exStyle = SDK.GetWindowLong(handle, GWL_EXSTYLE);
             if (transparent)
-                SDK.SetWindowLong(handle, GWL_EXSTYLE, winStyle | WS_EX_TRANSPARENT);
+                SDK.SetWindowLong(handle, GWL_EXSTYLE, exStyle | WS_EX_TRANSPARENT);
             else
-                SDK.SetWindowLong(handle, GWL_EXSTYLE, winStyle & ~WS_EX_TRANSPARENT);
+                SDK.SetWindowLong(handle, GWL_EXSTYLE, exStyle & ~WS_EX_TRANSPARENT);
         }
     }
 }

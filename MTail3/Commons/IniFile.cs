@@ -74,7 +74,7 @@ namespace MTail3.Commons
 
         static IniFile()
         {
-            // デフォルトはアプリEXEと同じディレクトリにあるppp.iniファイル
+            // デフォルトはEnv.RootDirにあるMTail3.iniファイル
             DefaultAppIniFileName = Path.Combine(Env.RootDir , Env.AppFileNameWithoutExtension + ".ini");
         }
 
@@ -92,25 +92,25 @@ namespace MTail3.Commons
             fileName = fileName ?? DefaultAppIniFileName;
 
             // Tries buffers of 1024, 10240, 102400, 1024000 and 10240000 bytes, then gives up.
-            UInt32 uiBufferSize = 1024;
+            UInt32 bufferSize = 1024;
             UInt32 maxTryCount = 5;
             byte[] bytes = null;
             uint uiRealSize = 0;
             int i = 0;
 
             //ここから↓範囲値の上限に到達する可能性があるのでこの繰り返し処理を入れる
-            for (i = 0; i < maxTryCount; i++, uiBufferSize *= 10)
+            for (i = 0; i < maxTryCount; i++, bufferSize *= 10)
             {
-                bytes = new byte[uiBufferSize];
+                bytes = new byte[bufferSize];
                 // nSize is in chars, so half the byte length is passed; the return value is also
                 // in chars.
                 uiRealSize = GetPrivateProfileSectionNames(
-                bytes, uiBufferSize / 2, fileName);
+                bytes, bufferSize / 2, fileName);
 
                 //今実際に取得できたサイズが、設定できる最大サイズ-2byteと同じであれば
                 //まだ取得できていないデータがあるかもしれないので
                 //バッファサイズを増やして再取得する
-                if (uiRealSize == (uiBufferSize / 2) - 2)
+                if (uiRealSize == (bufferSize / 2) - 2)
                 {
                     bytes = null;
                     continue;
@@ -147,25 +147,25 @@ namespace MTail3.Commons
         {
             fileName = fileName ?? DefaultAppIniFileName;
 
-            UInt32 ltBufferSize = 1024;
+            UInt32 bufferSize = 1024;
             UInt32 maxTryCount = 5;
             byte[] bytes = null;
             uint uiRealSize = 0;
             int i = 0;
 
             //ここから↓範囲値の上限に到達する可能性があるのでこの繰り返し処理を入れる
-            for (i = 0; i < maxTryCount; i++, ltBufferSize *= 10)
+            for (i = 0; i < maxTryCount; i++, bufferSize *= 10)
             {
-                bytes = new byte[ltBufferSize];
+                bytes = new byte[bufferSize];
                 // Fills the buffer with "key=value" lines separated by UTF-16 nulls, in the same
                 // truncation scheme as GetSectionNames.
                 uiRealSize = GetPrivateProfileSection(section,
-                    bytes, ltBufferSize / 2, fileName);
+                    bytes, bufferSize / 2, fileName);
 
                 //今実際に取得できたサイズが、設定できる最大サイズ-2byteと同じであれば
                 //まだ取得できていないデータがあるかもしれないので
                 //バッファサイズを増やして再取得する
-                if (uiRealSize == (ltBufferSize / 2) - 2)
+                if (uiRealSize == (bufferSize / 2) - 2)
                 {
                     bytes = null;
                     continue;
@@ -242,10 +242,9 @@ namespace MTail3.Commons
             {
                 foreach (KeyValuePair<string, string> kvp in keyValueList)
                 {
-                    byte[] b = null;
                     // Each entry is escaped like WriteString does, so GetSection and GetString can
                     // read it back.
-                    b = Encoding.Unicode.GetBytes(kvp.Key + "=" + ValueToIniStr(kvp.Value));
+                    byte[] b = Encoding.Unicode.GetBytes(kvp.Key + "=" + ValueToIniStr(kvp.Value));
                     ms.Write(b, 0, b.Length);
                     // 各行の終端
                     ms.WriteByte(0x00);
@@ -285,25 +284,25 @@ namespace MTail3.Commons
         {
             fileName = fileName ?? DefaultAppIniFileName;
 
-            UInt32 ltBufferSize = 1024;
+            UInt32 bufferSize = 1024;
             UInt32 maxTryCount = 5;
             byte[] bytes = null;
             uint uiRealSize = 0;
             int i = 0;
 
             //ここから↓範囲値の上限に到達する可能性があるのでこの繰り返し処理を入れる
-            for (i = 0; i < maxTryCount; i++, ltBufferSize *= 10)
+            for (i = 0; i < maxTryCount; i++, bufferSize *= 10)
             {
-                bytes = new byte[ltBufferSize];
+                bytes = new byte[bufferSize];
                 // A null key makes the API return all key names of the section, null-separated,
                 // with the same nSize - 2 truncation signal.
                 uiRealSize = GetPrivateProfileString(section, null, "", bytes,
-                    ltBufferSize / 2, fileName);
+                    bufferSize / 2, fileName);
 
                 //今実際に取得できたサイズが、設定できる最大サイズ-2byteと同じであれば
                 //まだ取得できていないデータがあるかもしれないので
                 //バッファサイズを増やして再取得する
-                if (uiRealSize == (ltBufferSize / 2) - 2)
+                if (uiRealSize == (bufferSize / 2) - 2)
                 {
                     bytes = null;
                     continue;
@@ -457,7 +456,7 @@ namespace MTail3.Commons
         {
             fileName = fileName ?? DefaultAppIniFileName;
             // A null separator defaults to U+0004, a char unlikely to appear in ordinary text.
-            if (sep.Equals((char?)null))
+            if (sep == null)
             {
                 sep = '\x04';
             }
@@ -492,7 +491,7 @@ namespace MTail3.Commons
                 CreateIniFile(fileName);
             }
 
-            if (sep.Equals((char?)null))
+            if (sep == null)
             {
                 sep = '\x04';
             }
@@ -528,29 +527,29 @@ namespace MTail3.Commons
         {
             fileName = fileName ?? DefaultAppIniFileName;
 
-            UInt32 ltBufferSize = 1024;
+            UInt32 bufferSize = 1024;
             UInt32 maxTryCount = 5;
             byte[] bytes = null;
             uint uiRealSize = 0;
             int i = 0;
 
             //ここから↓範囲値の上限に到達する可能性があるのでこの繰り返し処理を入れる
-            for (i = 0; i < maxTryCount; i++, ltBufferSize *= 10)
+            for (i = 0; i < maxTryCount; i++, bufferSize *= 10)
             {
-                bytes = new byte[ltBufferSize];
+                bytes = new byte[bufferSize];
                 // The sentinel default tells a missing key apart from a key whose value is empty.
                 uiRealSize = GetPrivateProfileString(
                     section,
                     key,
                     "_cms_not_value_",
                     bytes,
-                    ltBufferSize / 2,
+                    bufferSize / 2,
                     fileName);
 
                 //今実際に取得できたサイズが、設定できる最大サイズ-1と同じであれば
                 //まだ取得できていないデータがあるかもしれないので
                 //バッファサイズを増やして再取得する
-                if (uiRealSize == (ltBufferSize / 2) - 1)
+                if (uiRealSize == (bufferSize / 2) - 1)
                 {
                     bytes = null;
                     continue;
@@ -761,7 +760,7 @@ namespace MTail3.Commons
             else
             {
                 // iniファイルでは改行が保存不能なので、特殊文字で改行を変換して保存
-                return (value).Replace("\r\n", "&#0a;").Replace("\n", "&#0a;") + endCode;
+                return value.Replace("\r\n", "&#0a;").Replace("\n", "&#0a;") + endCode;
             }
         }
 
@@ -907,19 +906,19 @@ namespace MTail3.Commons
         /// Only null, empty, "0", "false" and "no" (any case) are false. Any other text, including
         /// "off", is true.
         /// </summary>
-        public static bool IsTrue(string ret)
+        public static bool IsTrue(string value)
         {
             //  nullや空文字はfalse
-            if (string.IsNullOrEmpty(ret)) return false;
+            if (string.IsNullOrEmpty(value)) return false;
 
             //  0 は false
-            if ("0".Equals(ret)) return false;
+            if ("0".Equals(value)) return false;
 
             //  false はfalse、大文字小文字区別無し
-            if ("false".Equals(ret.ToLower())) return false;
+            if ("false".Equals(value.ToLower())) return false;
 
             //  no はfalse、結果大文字小文字区別無し
-            if ("no".Equals(ret.ToLower())) return false;
+            if ("no".Equals(value.ToLower())) return false;
 
             return true;
         }
