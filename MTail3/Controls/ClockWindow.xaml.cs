@@ -74,12 +74,12 @@ namespace MTail3.Controls
 							// which draw the same.
 							DateTime now = DateTime.Now;
 							// 分針の角度
-							rotateTransform1.Angle = 360 * (now.Minute * 60 + now.Second) / 3600.0;
+							minuteHandRotation.Angle = 360 * (now.Minute * 60 + now.Second) / 3600.0;
 							// 時針の角度
-							rotateTransform0.Angle = 360 * (now.Hour * 60 * 60 + now.Minute * 60 + now.Second) / (12 * 60 * 60.0);
+							hourHandRotation.Angle = 360 * (now.Hour * 60 * 60 + now.Minute * 60 + now.Second) / (12 * 60 * 60.0);
 							// While the clock is active, its hands blink blue on odd seconds.
-							var color = (IsActive && now.Second%2 != 0) ? System.Windows.Media.Brushes.RoyalBlue : System.Windows.Media.Brushes.Black;
-							circle.Stroke = border0.Background = border1.Background = point.Fill = color;
+							var brush = (IsActive && now.Second%2 != 0) ? System.Windows.Media.Brushes.RoyalBlue : System.Windows.Media.Brushes.Black;
+							circle.Stroke = hourHand.Background = minuteHand.Background = point.Fill = brush;
 						}
 						catch (Exception)
 						{ }

@@ -137,8 +137,8 @@ namespace MTail3.Controls
                             {
                                 try
                                 {
-                                    var colortag = Regex.Matches(HighlightPattern, @"(?<pattern>.*?)(?=@color|$)@color\[(?<red>[0-9]+),(?<green>[0-9]+),(?<blue>[0-9]+)\]", RegexOptions.IgnoreCase);
-                                    if (colortag.Count == 0)
+                                    var colorRules = Regex.Matches(HighlightPattern, @"(?<pattern>.*?)(?=@color|$)@color\[(?<red>[0-9]+),(?<green>[0-9]+),(?<blue>[0-9]+)\]", RegexOptions.IgnoreCase);
+                                    if (colorRules.Count == 0)
                                     {
                                         foreach (Match match in Regex.Matches(lines[i].LineStr, HighlightPattern, RegexOptions.IgnoreCase))
                                         {
@@ -150,13 +150,13 @@ namespace MTail3.Controls
                                     }
                                     else
                                     {
-                                        foreach (var regex in colortag.OfType<Match>())
+                                        foreach (var colorRule in colorRules.OfType<Match>())
                                         {
-                                            foreach (Match match in Regex.Matches(lines[i].LineStr, regex.Groups["pattern"].Value, RegexOptions.IgnoreCase))
+                                            foreach (Match match in Regex.Matches(lines[i].LineStr, colorRule.Groups["pattern"].Value, RegexOptions.IgnoreCase))
                                             {
                                                 for (int j = match.Index; j < match.Index + match.Length; j++)
                                                 {
-                                                    lines[i].Chars[j].Foreground = new SolidColorBrush(Color.FromRgb((byte)regex.Groups["red"].Value.ToInt(0), (byte)regex.Groups["green"].Value.ToInt(0), (byte)regex.Groups["blue"].Value.ToInt(0)));
+                                                    lines[i].Chars[j].Foreground = new SolidColorBrush(Color.FromRgb((byte)colorRule.Groups["red"].Value.ToInt(0), (byte)colorRule.Groups["green"].Value.ToInt(0), (byte)colorRule.Groups["blue"].Value.ToInt(0)));
                                                 }
                                             }
                                         }
@@ -167,7 +167,7 @@ namespace MTail3.Controls
                         }
 
                         int cursor = 0;
-                        int startCurosr = 0;
+                        int startCursor = 0;
 
                         CharInfo before = lines[i].Chars.First();
                         Rect selection = Rect.Empty;
@@ -197,16 +197,16 @@ namespace MTail3.Controls
 
                             if ((before.Background != current.Background || before.Foreground != current.Foreground) || before.Y + infoOffsetY != current.Y + infoOffsetY)
                             {
-                                double x = lines[i].Chars[startCurosr].X;
-                                double y = lines[i].Chars[startCurosr].Y + infoOffsetY;
-                                double w = lines[i].Chars[cursor - 1].X + lines[i].Chars[cursor - 1].Width - lines[i].Chars[startCurosr].X;
-                                double h = lines[i].Chars[startCurosr].Height;
+                                double x = lines[i].Chars[startCursor].X;
+                                double y = lines[i].Chars[startCursor].Y + infoOffsetY;
+                                double w = lines[i].Chars[cursor - 1].X + lines[i].Chars[cursor - 1].Width - lines[i].Chars[startCursor].X;
+                                double h = lines[i].Chars[startCursor].Height;
 
                                 if (before.Background != null && before.Background != Brushes.Transparent)
                                     drawingContext.DrawRectangle(before.Background, null, new Rect(x, y, w, h));
-                                drawingContext.DrawText(getFormattedText(lines[i].LineStr.Substring(startCurosr, cursor - startCurosr), before.Foreground == null ? Brushes.Black : before.Foreground), new Point(x, y));
+                                drawingContext.DrawText(getFormattedText(lines[i].LineStr.Substring(startCursor, cursor - startCursor), before.Foreground == null ? Brushes.Black : before.Foreground), new Point(x, y));
 
-                                startCurosr = cursor;
+                                startCursor = cursor;
                             }
 
                             cursor++;
@@ -217,14 +217,14 @@ namespace MTail3.Controls
                             drawingContext.DrawRectangle(selectionBrush, null, selection);
 
                         {
-                            double x = lines[i].Chars[startCurosr].X;
-                            double y = lines[i].Chars[startCurosr].Y + infoOffsetY;
-                            double w = lines[i].Chars[cursor - 1].X + lines[i].Chars[cursor - 1].Width - lines[i].Chars[startCurosr].X;
-                            double h = lines[i].Chars[startCurosr].Height;
+                            double x = lines[i].Chars[startCursor].X;
+                            double y = lines[i].Chars[startCursor].Y + infoOffsetY;
+                            double w = lines[i].Chars[cursor - 1].X + lines[i].Chars[cursor - 1].Width - lines[i].Chars[startCursor].X;
+                            double h = lines[i].Chars[startCursor].Height;
 
                             if (before.Background != null && before.Background != Brushes.Transparent)
                                 drawingContext.DrawRectangle(before.Background, null, new Rect(x, y, w, h));
-                            drawingContext.DrawText(getFormattedText(lines[i].LineStr.Substring(startCurosr, cursor - startCurosr - 1), before.Foreground == null ? Brushes.Black : before.Foreground), new Point(x, y));
+                            drawingContext.DrawText(getFormattedText(lines[i].LineStr.Substring(startCursor, cursor - startCursor - 1), before.Foreground == null ? Brushes.Black : before.Foreground), new Point(x, y));
                         }
 
                     }
@@ -304,9 +304,9 @@ namespace MTail3.Controls
 
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                var start = GetCharIndexFromPoint(e.GetPosition(this));
-                SelectionStart = Math.Min(start, this.mouseDownCharIdx);
-                SelectionLength = Math.Abs(start - this.mouseDownCharIdx);
+                var currentIndex = GetCharIndexFromPoint(e.GetPosition(this));
+                SelectionStart = Math.Min(currentIndex, this.mouseDownCharIdx);
+                SelectionLength = Math.Abs(currentIndex - this.mouseDownCharIdx);
                 this.InvalidateVisual();
             }
         }
@@ -460,7 +460,7 @@ namespace MTail3.Controls
             infoOffsetY = 0;
 
             double top = 0;
-            double left = 2;
+            double left = LEFT_MARGIN;
 
             int firstCharIndex = 0;
 

@@ -8,12 +8,12 @@ namespace MTail3.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            var overflowgrid = this.GetTemplateChild("OverflowButton") as ToggleButton;
-            if (overflowgrid != null)
+            var overflowButton = this.GetTemplateChild("OverflowButton") as ToggleButton;
+            if (overflowButton != null)
             {
-                overflowgrid.Background = OverflowPanelBackground ?? this.Background;
+                overflowButton.Background = OverflowPanelBackground ?? this.Background;
 
-                overflowgrid.Margin = new System.Windows.Thickness(0);
+                overflowButton.Margin = new System.Windows.Thickness(0);
             }
         }
 

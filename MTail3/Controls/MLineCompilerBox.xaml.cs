@@ -121,10 +121,10 @@ namespace MTail3.Controls
         /// <summary>
         /// 計算結果を表示
         /// </summary>
-        private void setResult(bool ret, string msg)
+        private void setResult(bool success, string msg)
         {
             if (msg == null) msg = string.Empty;
-            if (ret)
+            if (success)
             {
                 this.Background = Brushes.Transparent;
                 error.ToolTip = msg;

@@ -75,8 +75,8 @@ namespace MTail3.Controls
             try
             {
                 // Spaces are removed so grouped input like "1010 0101" parses (165, A5).
-                var param = this.tbBin.Text.Replace(" ", string.Empty);
-                dec = Convert.ToInt32(param, 2);
+                var binText = this.tbBin.Text.Replace(" ", string.Empty);
+                dec = Convert.ToInt32(binText, 2);
                 this.tbDec.Text = string.Format("{0}", dec);
                 this.tbHex.Text = string.Format("{0:X}", dec);
             }

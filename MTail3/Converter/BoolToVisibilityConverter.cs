@@ -21,7 +21,7 @@ namespace MTail3.Converter
 		/// </summary>
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			return value is Visibility ? (((Visibility)value == Visibility.Visible) ? true : false) : false;
+			return value is Visibility ? (Visibility)value == Visibility.Visible : false;
 		}
 
 		#endregion

@@ -13,7 +13,7 @@ namespace MTail3.Converter
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			return value is TextWrapping ? ((TextWrapping)value == TextWrapping.Wrap ? true : false) : false;
+			return value is TextWrapping ? (TextWrapping)value == TextWrapping.Wrap : false;
 		}
 
 		/// <summary>
@@ -21,7 +21,7 @@ namespace MTail3.Converter
 		/// </summary>
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			return value is bool ? (TextWrapping)((bool)value ? TextWrapping.Wrap : TextWrapping.NoWrap) : TextWrapping.NoWrap;
+			return value is bool ? ((bool)value ? TextWrapping.Wrap : TextWrapping.NoWrap) : TextWrapping.NoWrap;
 		}
 
 		#endregion

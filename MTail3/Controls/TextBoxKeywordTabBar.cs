@@ -34,7 +34,7 @@ namespace MTail3.Controls
         /// <summary>
         /// 更新起動用タイマー
         /// </summary>
-        private Timer highlightPatternUpdateTimer = null;
+        private Timer tabUpdateTimer = null;
 
         /// <summary>
         /// タブ変更によるスクロールの抑止フラグ
@@ -47,20 +47,20 @@ namespace MTail3.Controls
             this.BorderThickness = new Thickness(0);
 
             // テンプレートの設定
-            var ftex1 = new FrameworkElementFactory(typeof(TextBlock));
-            ftex1.SetBinding(TextBlock.TextProperty, new Binding() { Path = new PropertyPath("Name") });
-            var dt1 = new DataTemplate();
-            dt1.VisualTree = ftex1;
-            this.ItemTemplate = dt1;
+            var headerTextFactory = new FrameworkElementFactory(typeof(TextBlock));
+            headerTextFactory.SetBinding(TextBlock.TextProperty, new Binding() { Path = new PropertyPath("Name") });
+            var headerTemplate = new DataTemplate();
+            headerTemplate.VisualTree = headerTextFactory;
+            this.ItemTemplate = headerTemplate;
 
             // テンプレートの設定
-            var ftex = new FrameworkElementFactory(typeof(TextBlock));
+            var contentTextFactory = new FrameworkElementFactory(typeof(TextBlock));
             // Content has zero height, so only the tab header strip takes up space.
-            ftex.SetValue(TextBlock.HeightProperty, 0d);
-            ftex.SetValue(TextBlock.MarginProperty, new Thickness(0));
-            var dt = new DataTemplate();
-            dt.VisualTree = ftex;
-            this.ContentTemplate = dt;
+            contentTextFactory.SetValue(TextBlock.HeightProperty, 0d);
+            contentTextFactory.SetValue(TextBlock.MarginProperty, new Thickness(0));
+            var contentTemplate = new DataTemplate();
+            contentTemplate.VisualTree = contentTextFactory;
+            this.ContentTemplate = contentTemplate;
 
             // トップ項目を追加しておく
             this.Items.Add(new TextBoxKeywordTabBarItem() { Name = "top" });
@@ -126,12 +126,12 @@ namespace MTail3.Controls
             if (tb == null) return;
 
             // 既にタイマーが動いていたらタイマーをクリアする
-            if (highlightPatternUpdateTimer != null) highlightPatternUpdateTimer.Dispose();
+            if (tabUpdateTimer != null) tabUpdateTimer.Dispose();
 
             // 重すぎるので遅延処理を行う
             var before = string.Join("\n", this.Items.Cast<TextBoxKeywordTabBarItem>().Select(x => x.ToString()));
             var text = TextBox.Text;
-            highlightPatternUpdateTimer = new Timer(c =>
+            tabUpdateTimer = new Timer(c =>
             {
                 try
                 {
@@ -172,7 +172,7 @@ namespace MTail3.Controls
                     }
                 }
                 catch (Exception) { }
-            }, null, 1000, -1);
+            }, null, 1000, Timeout.Infinite);
         }
         /// <summary>
         /// テキストボックスのカーソル位置を変更したときにタブ選択を切り替えるように
@@ -207,8 +207,7 @@ namespace MTail3.Controls
             var current = this.SelectedItem as TextBoxKeywordTabBarItem;
             if (current == null) return;
 
-            var textbox = TextBox;
-            if (textbox == null) return;
+            if (TextBox == null) return;
 
             // ドキュメントの末端にスクロール
             TextBox.ScrollToEnd();
@@ -220,7 +219,7 @@ namespace MTail3.Controls
 
                 // スクロールを行う
                 var line = TextBox.Document.GetLineByOffset(Math.Min(current.CharIndex, TextBox.Document.TextLength)).LineNumber;
-                var top = TextBox.TextArea.TextView.GetVisualTopByDocumentLine(line + 0);
+                var top = TextBox.TextArea.TextView.GetVisualTopByDocumentLine(line);
                 TextBox.ScrollToVerticalOffset(top);
             }), System.Windows.Threading.DispatcherPriority.Background);
         }
