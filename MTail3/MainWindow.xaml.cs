@@ -268,7 +268,7 @@ namespace MTail3
                     // タイマーを停止
                     lock (this.versionCheckTimerLock)
                     {
-                        if (this.versionCheckTimer != null) this.versionCheckTimer.Change(-1, -1);
+                        if (this.versionCheckTimer != null) this.versionCheckTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                     }
 
                     using (WebClient client = new WebClient())
@@ -300,19 +300,19 @@ namespace MTail3
 
                             var ext = Path.GetExtension(matchLink.Groups["link"].Value).ToLower();
 
-                            var licensePath = Path.Combine(basePath, Path.GetFileNameWithoutExtension(matchLink.Value) + ext);
+                            var downloadPath = Path.Combine(basePath, Path.GetFileNameWithoutExtension(matchLink.Value) + ext);
 
-                            if (File.Exists(licensePath) == true) File.Delete(licensePath);
-                            client.DownloadFile(matchLink.Groups["link"].Value, licensePath);
+                            if (File.Exists(downloadPath) == true) File.Delete(downloadPath);
+                            client.DownloadFile(matchLink.Groups["link"].Value, downloadPath);
 
                             // 解凍する
 
                             try
                             {
                                 // 1. docxが解凍できるかテスト
-                                if (Path.GetExtension(licensePath).ToLower().Equals(".docx"))
+                                if (Path.GetExtension(downloadPath).ToLower().Equals(".docx"))
                                 {
-                                    using (ZipFile zip = new ZipFile(licensePath, Encoding.GetEncoding(932)))
+                                    using (ZipFile zip = new ZipFile(downloadPath, Encoding.GetEncoding(932)))
                                     {
                                         var tempPath = Path.Combine(Path.GetDirectoryName(basePath), "download_temp");
                                         Directory.CreateDirectory(tempPath);
@@ -333,7 +333,7 @@ namespace MTail3
                                 else
                                 {
                                     // 2. 解凍する
-                                    using (ZipFile zip = new ZipFile(licensePath, Encoding.GetEncoding(932)))
+                                    using (ZipFile zip = new ZipFile(downloadPath, Encoding.GetEncoding(932)))
                                     {
                                         zip.ExtractAll(basePath, ExtractExistingFileAction.OverwriteSilently);
                                     }
@@ -341,7 +341,7 @@ namespace MTail3
                             }
                             finally
                             {
-                                File.Delete(licensePath);
+                                File.Delete(downloadPath);
                             }
 
                         }
@@ -439,40 +439,40 @@ namespace MTail3
             {
                 handled = true;
 
-                Point ptLocal = new Point((short)((int)lParam & 0xffff), (short)(((int)lParam >> 16) & 0xffff));
-                Point ptClient = this.PointFromScreen(ptLocal);
+                Point ptScreen = new Point((short)((int)lParam & 0xffff), (short)(((int)lParam >> 16) & 0xffff));
+                Point ptClient = this.PointFromScreen(ptScreen);
 
-                if (mouseOnControl(closeButton, ptLocal) || mouseOnControl(minimizeButton, ptLocal) || mouseOnControl(restoreButton, ptLocal))
+                if (mouseOnControl(closeButton, ptScreen) || mouseOnControl(minimizeButton, ptScreen) || mouseOnControl(restoreButton, ptScreen))
                 {
                     handled = false;
                     return IntPtr.Zero;
                 }
-                else if (mouseOnControl(sysMenuImage, ptLocal) || mouseOnControl(newVersionPanel, ptLocal))
+                else if (mouseOnControl(sysMenuImage, ptScreen) || mouseOnControl(newVersionPanel, ptScreen))
                 {
                     // メニュー部分
                     handled = false;
                     return IntPtr.Zero;
                 }
-                double resizeHandleWidth_Height = SystemParameters.ResizeFrameHorizontalBorderHeight;
+                double resizeHandleHeight = SystemParameters.ResizeFrameHorizontalBorderHeight;
                 double resizeHandleWidth = SystemParameters.ResizeFrameVerticalBorderWidth;
 
                 double titlebarHeight = this.gridTitle.ActualHeight;
 
-                if (new Rect(0, 0, resizeHandleWidth, resizeHandleWidth_Height).Contains(ptClient))
+                if (new Rect(0, 0, resizeHandleWidth, resizeHandleHeight).Contains(ptClient))
                     return new IntPtr(13/*HTTOPLEFT*/);
-                else if (new Rect(Width - resizeHandleWidth, 0, resizeHandleWidth, resizeHandleWidth_Height).Contains(ptClient))
+                else if (new Rect(Width - resizeHandleWidth, 0, resizeHandleWidth, resizeHandleHeight).Contains(ptClient))
                     return new IntPtr(14/*HTTOPRIGHT*/);
-                else if (new Rect(0, Height - resizeHandleWidth_Height, resizeHandleWidth, resizeHandleWidth_Height).Contains(ptClient))
+                else if (new Rect(0, Height - resizeHandleHeight, resizeHandleWidth, resizeHandleHeight).Contains(ptClient))
                     return new IntPtr(16/*HTBOTTOMLEFT*/);
-                else if (new Rect(Width - resizeHandleWidth, Height - resizeHandleWidth_Height, resizeHandleWidth, resizeHandleWidth_Height).Contains(ptClient))
+                else if (new Rect(Width - resizeHandleWidth, Height - resizeHandleHeight, resizeHandleWidth, resizeHandleHeight).Contains(ptClient))
                     return new IntPtr(17/*HTBOTTOMRIGHT*/);
-                else if (new Rect(0, 0, Width, resizeHandleWidth_Height).Contains(ptClient))
+                else if (new Rect(0, 0, Width, resizeHandleHeight).Contains(ptClient))
                     return new IntPtr(12/*HTTOP*/);
                 else if (new Rect(0, 0, resizeHandleWidth, Height).Contains(ptClient))
                     return new IntPtr(10/*HTLEFT*/);
                 else if (new Rect(Width - resizeHandleWidth, 0, resizeHandleWidth, Height).Contains(ptClient))
                     return new IntPtr(11/*HTRIGHT*/);
-                else if (new Rect(0, Height - resizeHandleWidth_Height, Width, resizeHandleWidth_Height).Contains(ptClient))
+                else if (new Rect(0, Height - resizeHandleHeight, Width, resizeHandleHeight).Contains(ptClient))
                     return new IntPtr(15/*HTBOTTOM*/);
                 else if (new Rect(0, 0, Width, titlebarHeight).Contains(ptClient))
                     return new IntPtr(2/*HTCAPTION*/);

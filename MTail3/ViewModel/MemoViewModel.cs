@@ -165,7 +165,7 @@ namespace MTail3.ViewModel
 				{
 					memoWatchWorker = new BackgroundWorker();
 					memoWatchWorker.WorkerSupportsCancellation = true;
-					memoWatchWorker.DoWork += new DoWorkEventHandler(logWatchWorker_DoWork);
+					memoWatchWorker.DoWork += new DoWorkEventHandler(memoWatchWorker_DoWork);
 					memoWatchWorker.RunWorkerAsync();
 
 					this.MemoView.TextChanged += new EventHandler(MemoView_TextChanged);
@@ -274,7 +274,7 @@ namespace MTail3.ViewModel
 			}
 		}
 
-		void logWatchWorker_DoWork(object sender, DoWorkEventArgs e)
+		void memoWatchWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			try
 			{
