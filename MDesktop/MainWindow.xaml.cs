@@ -55,7 +55,7 @@ namespace MDesktop
             };
             // Losing focus closes the preview, except after a double click, whose own close path
             // forwards the click on exit.
-            Deactivated += (e, s) =>
+            Deactivated += (s, e) =>
             {
                 if (!bMouseDoubleClicked)
                     Close();
@@ -74,18 +74,18 @@ namespace MDesktop
             UpdateDesktopImage();
             img.ContextMenu = new ContextMenu();
             img.ContextMenu.Items.Add(new MenuItem() { Header= MDesktop.Properties.Resources.MENU_OPEN_IN_EXPLORER, Icon= loadImageFromResource("/Resources/openexplorer.png") });
-            img.ContextMenu.Items.OfType<MenuItem>().Last().Click += (e, s) =>
+            img.ContextMenu.Items.OfType<MenuItem>().Last().Click += (s, e) =>
             {
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("explorer.exe", "shell:desktop"));
             };
             img.ContextMenu.Items.Add(new Separator());
             img.ContextMenu.Items.Add(new MenuItem() { Header = MDesktop.Properties.Resources.MENU_DISPLAY_RESOLUTION, Icon = loadImageFromResource("/Resources/desktop_resolution.png") });
-            img.ContextMenu.Items.OfType<MenuItem>().Last().Click += (e, s) =>
+            img.ContextMenu.Items.OfType<MenuItem>().Last().Click += (s, e) =>
             {
                 System.Diagnostics.Process.Start("desk.cpl");
             };
             img.ContextMenu.Items.Add(new MenuItem() { Header = MDesktop.Properties.Resources.MENU_PERSONAL_SETTING, Icon = loadImageFromResource("/Resources/desktop_personalize.png") });
-            img.ContextMenu.Items.OfType<MenuItem>().Last().Click += (e, s) =>
+            img.ContextMenu.Items.OfType<MenuItem>().Last().Click += (s, e) =>
             {
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("rundll32.exe", "shell32.dll,Control_RunDLL desk.cpl,,2"));
             };
@@ -219,7 +219,7 @@ namespace MDesktop
                 Storyboard.SetTargetProperty(animationO, new PropertyPath("Opacity"));
                 storyboard.Children.Add(animationO);
 
-                storyboard.Completed += (e, s) =>
+                storyboard.Completed += (s, e) =>
                 {
                     if (animEnd != null)
                     {
@@ -270,13 +270,13 @@ namespace MDesktop
             {
                 // In all-screen mode the preview spans the virtual desktop width; a 1152-wide
                 // image of a 3840-wide desktop gives zoom 3.33, so x=300 maps to 1000.
-                var zoom = (double)(right - left) / (double)img.Width;
+                var zoom = (right - left) / img.Width;
                 xPos = (int)(xPos * zoom);
                 yPos = (int)(yPos * zoom);
             }
             else
             {
-                var zoom = (double)(System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width) / (double)img.Width;
+                var zoom = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / img.Width;
                 // The preview shows only the primary screen, which sits at minus left/top inside
                 // the captured desktop, so that offset is applied.
                 xPos = (int)(xPos * zoom) - left;
@@ -290,9 +290,9 @@ namespace MDesktop
             if (message == WinMsg.WM_LBUTTONDBLCLK)
             {
                 bMouseDoubleClicked = true;
-                // The double click is posted only once the process exits, so the desktop gets the
-                // click after the topmost preview is gone.
-                Application.Current.Exit += (e, s) =>
+                // The double click is posted only when the application exits, so the desktop gets
+                // the click after the topmost preview is gone.
+                Application.Current.Exit += (s, e) =>
                 {
                     SDK.PostMessage(hwndDesktop, (uint)message, wParam, SDK.MakeLParam(xPos, yPos));
                     System.Diagnostics.Debug.WriteLine("message=" + message);

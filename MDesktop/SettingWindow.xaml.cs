@@ -55,7 +55,7 @@ namespace MDesktop
             e.Handled = true;
             bnRegist.IsEnabled = false;
             // With Alt held WPF reports Key.System and the real key is in SystemKey.
-            var content = (e.Key != Key.System) ? e.Key : e.SystemKey;
+            var key = (e.Key != Key.System) ? e.Key : e.SystemKey;
             var sb = new StringBuilder();
 
             if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
@@ -75,20 +75,20 @@ namespace MDesktop
 
             // A modifier alone shows only its prefix, such as "Ctrl+", until a non-modifier key
             // completes the combination.
-            if (content == Key.LeftShift ||
-                content == Key.RightShift ||
-                content == Key.LeftCtrl ||
-                content == Key.RightCtrl ||
-                content == Key.LeftAlt ||
-                content == Key.RightAlt ||
-                content == Key.LWin ||
-                content == Key.RWin)
+            if (key == Key.LeftShift ||
+                key == Key.RightShift ||
+                key == Key.LeftCtrl ||
+                key == Key.RightCtrl ||
+                key == Key.LeftAlt ||
+                key == Key.RightAlt ||
+                key == Key.LWin ||
+                key == Key.RWin)
             {
                 tbKey.Text = sb.ToString();
             }
             else
             {
-                sb.Append(content.ToString());
+                sb.Append(key.ToString());
                 UpdateControlStatus();
                 tbKey.Text = sb.ToString();
             }
