@@ -22,14 +22,14 @@ namespace MTail3.Controls
     public class TextBoxKeywordTabBar : TabControl
     {
         /// <summary>
-        /// The change callback goes through the TextBox setter, so binding the property also moves
-        /// the event subscriptions.
+        /// The change callback moves the event subscriptions from the old editor to the new one,
+        /// so setting the property and binding it both move them.
         /// </summary>
         public static readonly DependencyProperty TextBoxProperty = DependencyProperty.Register(
             "TextBox",
             typeof(TextEditor),
             typeof(TextBoxKeywordTabBar),
-            new UIPropertyMetadata(null, (d, e) => (d as TextBoxKeywordTabBar).TextBox = e.NewValue as TextEditor));
+            new UIPropertyMetadata(null, (d, e) => (d as TextBoxKeywordTabBar).moveTextBoxEvents(e.OldValue as TextEditor, e.NewValue as TextEditor)));
 
         /// <summary>
         /// 更新起動用タイマー
@@ -80,38 +80,38 @@ namespace MTail3.Controls
             }
         }
         /// <summary>
-        /// イベントを登録済みのテキストボックス(バインディング経由では値が先に保存されるため)
-        /// </summary>
-        private TextEditor registeredTextBox = null;
-
-        /// <summary>
         /// 登録先になるテキストボックスを設定
         /// </summary>
         public TextEditor TextBox
         {
             set
             {
-                // 既に登録されているものは登録を削除させる
-                if (registeredTextBox != null && registeredTextBox != value)
-                {
-                    registeredTextBox.TextChanged -= TextBox_TextChanged;
-                    registeredTextBox.TextArea.Caret.PositionChanged -= TextBox_SelectionChanged;
-                }
-
-                // 値を保存(変更時のコールバックでこのセッターが再度呼ばれる)
+                // 値を保存(登録の付け替えは変更時のコールバックで行う)
                 this.SetValue(TextBoxProperty, value);
-
-                // プロパティ変更を登録する(同期)
-                if (TextBox != null && TextBox != registeredTextBox)
-                {
-                    TextBox.TextChanged += TextBox_TextChanged;
-                    TextBox.TextArea.Caret.PositionChanged += TextBox_SelectionChanged;
-                }
-                registeredTextBox = TextBox;
             }
             get
             {
                 return (TextEditor)GetValue(TextBoxProperty);
+            }
+        }
+
+        /// <summary>
+        /// イベントの登録を古いテキストボックスから新しいテキストボックスへ移す
+        /// </summary>
+        private void moveTextBoxEvents(TextEditor oldTextBox, TextEditor newTextBox)
+        {
+            // 既に登録されているものは登録を削除させる
+            if (oldTextBox != null)
+            {
+                oldTextBox.TextChanged -= TextBox_TextChanged;
+                oldTextBox.TextArea.Caret.PositionChanged -= TextBox_SelectionChanged;
+            }
+
+            // プロパティ変更を登録する(同期)
+            if (newTextBox != null)
+            {
+                newTextBox.TextChanged += TextBox_TextChanged;
+                newTextBox.TextArea.Caret.PositionChanged += TextBox_SelectionChanged;
             }
         }
 
