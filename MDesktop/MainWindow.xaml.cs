@@ -331,8 +331,7 @@ namespace MDesktop
                 {
                     hwndDesktop = hwnd = SDK.FindWindowEx(IntPtr.Zero, hwnd, "WorkerW", null);
                     if (hwnd == IntPtr.Zero) break;
-                    if (hwndDesktop != IntPtr.Zero)
-                        hwndDesktop = SDK.FindWindowEx(hwndDesktop, IntPtr.Zero, "SHELLDLL_DefView", null);
+                    hwndDesktop = SDK.FindWindowEx(hwndDesktop, IntPtr.Zero, "SHELLDLL_DefView", null);
                     if (hwndDesktop != IntPtr.Zero)
                         hwndDesktop = SDK.FindWindowEx(hwndDesktop, IntPtr.Zero, "SysListView32", "FolderView");
                 }
